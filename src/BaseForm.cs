@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.OS;
 using Android.Util;
 using Android.Views;
-using Android.Webkit;
 using Android.Widget;
 using Alnotor.CompactForms;
 using static Alnotor.Log;
@@ -21,9 +20,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Web;
-using static Android.Provider.ContactsContract.CommonDataKinds;
 using static Alnotor.CompactForms.FormStyle;
-using static Java.Math.BigDecimal;
 
 namespace Alnotor.Warehouse.Compact
 {
@@ -316,7 +313,7 @@ namespace Alnotor.Warehouse.Compact
         {
             try
             {
-                ComponentName cName = new ComponentName(svc.PackageName, pluginIntentName);
+                ComponentName cName = new ComponentName(svc.PackageName, svc.Name);
 
                 Intent explicitIntent = new Intent();
                 explicitIntent.SetComponent(cName);
@@ -440,7 +437,7 @@ namespace Alnotor.Warehouse.Compact
         {
             string helpUri = "https://help.example/support/70235/";
 
-            Log.Write(string.Format(LR.Get("Failed to connect plugin '{0}' in {1:sec}"), intentName, timeout), LogType.ERROR);
+            Log.Write(string.Format(LR.Get("Failed to connect plugin '{0}' in {1} sec"), intentName, timeout.TotalSeconds), LogType.ERROR);
             string message1 = string.Format(LR.Get((new StringBuilder()
                 + " Failed to run integration plugin for your mobile device."
                 + " The application may not work correctly without the plugin.\n"

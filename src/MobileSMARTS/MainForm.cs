@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Webkit;
 
 using Alnotor.CompactForms;
 using Alnotor.Warehouse;
@@ -12,7 +11,6 @@ using Alnotor.Warehouse.Compact;
 using Alnotor.Warehouse.Compact.Exchanging;
 
 using Java.Lang;
-using Java.Util.Concurrent;
 using Android.Content.PM;
 using Android.Graphics;
 using Android.Graphics.Drawables;

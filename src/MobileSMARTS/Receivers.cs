@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Hardware.Usb;
 using Android.OS;
 using Android.Util;
 using Java.Lang;

@@ -9,41 +9,25 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 
 using AndroidX.Preference;
 
-using Alnotor.Backend;
 using Alnotor.Barcoding;
 using Alnotor.CompactForms;
 using Alnotor.Compact.Hardware;
 using Alnotor.Connectivity;
 using Alnotor.Connectivity.CloudLite;
-using Alnotor.Data;
-using Alnotor.Data.AzurPOS.EvotorPlat.SpecialDevices;
-using Alnotor.Data.GSM;
-using Alnotor.Device.Insight;
 using Alnotor.Diagnostics;
-using Alnotor.Documents;
 using Alnotor.Infrastructure;
-using Alnotor.Mobile;
-using Alnotor.Orm;
-using Alnotor.Tasks;
 using Alnotor.Utils;
 using Alnotor.Warehouse;
-using Alnotor.Warehouse.Compact.AppMarket;
 using Alnotor.Warehouse.Compact.Config;
-using Alnotor.Warehouse.Compact.Config.Parts;
 using Alnotor.Warehouse.Compact.Infrastructure.AppSelection;
 using Alnotor.Warehouse.Compact.Plugins;
-using Alnotor.Warehouse.Exceptions;
-using Alnotor.Warehouse.Mobile.OrmModel;
-using Alnotor.Warehouse.Notifications;
-using Alnotor.Warehouse.SQLite;
 using Alnotor.Warehouse.TaskRunning;
-using Alnotor.Warehouse.Plugins.Barcoding.Extensions;
 
+using Action = Alnotor.Warehouse.TaskRunning.Action;
 using Environment = Alnotor.Warehouse.Environment;
 using Process = Android.OS.Process;
 using Thread = Java.Lang.Thread;
@@ -277,7 +261,7 @@ namespace Alnotor.Warehouse.Compact
         /// <param name="autoSelectIfOne"> Automatically select the only available application - will not work if: para. 1) there are no cached applications
         /// or the application does not appear in the cache, para 2) the app specified on the command line is not available, para 3) the app selection on launch is blocked by setting. </param>
         /// <param name="callback">the function/action called when the application is selected</param>
-        private void SelectApp(bool autoSelectIfOne, Action<bool> callback)
+        private void SelectApp(bool autoSelectIfOne, Action<bool> callback = null)
         {
             MainApp.CurrentApp = null;
             MainApp.DeinitializeAllDataAndServices();

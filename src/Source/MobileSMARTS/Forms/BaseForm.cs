@@ -26,6 +26,14 @@ namespace Alnotor.Warehouse.Compact
             }
         }
 
+        private sealed partial class PhoneStateRequestContext
+        {
+            internal BaseForm Owner;
+            internal Android.OS.Bundle bundle;
+            internal Action ContinueAction { get; set; }
+            internal Action FailureAction { get; set; }
+        }
+
         private sealed class PermissionRequest
         {
             public string[] rights;
@@ -66,7 +74,7 @@ namespace Alnotor.Warehouse.Compact
                 finish.Flow = this;
                 finish.start = true;
 
-                if (ContextCompat.CheckSelfPermission(Form, WRITE_EXTERNAL_STORAGE) != Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Form, WriteExternalStorage) != Permission.Granted)
                 {
                     Toast.MakeText(Form, Alnotor.LR.Get("You cannot continue without file access permission!"), ToastLength.Long).Show();
                     finish.start = false;

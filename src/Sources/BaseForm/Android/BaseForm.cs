@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
-using Android.Database;
 using Android.Graphics;
 using Android.Net;
 using Android.OS;
@@ -12,26 +11,19 @@ using AndroidX.DrawerLayout.Widget;
 using AndroidX.Core.Content;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
-using AndroidX.AppCompat.Content.Res;
-using Android.Database.Sqlite;
 using Android.Media;
 using Android.Preferences;
 using Alnotor.Barcoding;
 using Alnotor.CompactForms;
-using Alnotor.CompactForms.AttributeLocalisations;
 using Alnotor.Compact.Hardware;
 using Alnotor.Infrastructure;
 using Alnotor.Compact;
-using Alnotor.Compact.Core.Evotor;
-using Alnotor.Compact.Core.Evotor.Barcode;
-using Alnotor.DataCollection.Compact.Core;
 using Alnotor.Warehouse.Compact.Camera;
 using Alnotor.Warehouse.Compact.Infrastructure.AppSelection;
 using Alnotor.Warehouse.Compact.Forms;
 using Exception = System.Exception;
 using File = System.IO.File;
 using Environment = System.Environment;
-using Java.Sql;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -164,7 +156,7 @@ namespace Alnotor.Warehouse.Compact
         {
             var bRet = true;
             nList = nNormalSmall = nNormal = nLarge = 0.0f;
-            using (ISharedPreferences pref = PreferenceManager.GetDefaultSharedPreferences(Common.Context))
+            using (ISharedPreferences pref = Common.Context.GetSharedPreferences("fontSizes", FileCreationMode.Private))
             {
                 try
                 {

@@ -7,12 +7,10 @@ using System.Threading;
 using System.Diagnostics;
 using System.Reflection;
 using System.IO;
-using System.Web.Services;
 using System.Net.NetworkInformation;
 
 using Android.App;
 using Android.App.Admin;
-using Android.Bluetooth;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -20,44 +18,27 @@ using Android.OS;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Net;
-using Android.Nfc;
 using Android.Preferences;
 using Android.Provider;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.Core.Content;
 using Google.Android.Material.Navigation;
-using Alnotor.DataCollection;
 
 using Alnotor.Barcoding;
-using Alnotor.JLR859;
-using Alnotor.Symbol;
-using Alnotor.Symbol.Core;
 using Alnotor.Warehouse;
-using Alnotor.Warehouse.Launcher;
 using Alnotor.Warehouse.Compact;
-using Alnotor.Warehouse.Compact.Printing;
 using Alnotor.Warehouse.Compact.Exchanging;
 using Alnotor.Warehouse.Compact.Preferences;
-using Alnotor.Warehouse.Compact.Utils;
-using Alnotor.Warehouse.Compact.Exchanging.Intent;
-using Alnotor.Warehouse.Compact.Exchanging.Sockets;
 using Alnotor.CompactForms;
 using Alnotor.Printing;
-using Alnotor.CompactForms.Lisi;
-using Alnotor.RFID;
 using Alnotor.Infrastructure;
 using Alnotor.Warehouse.Compact.Services;
 using Alnotor.Warehouse.Compact.Camera;
-using Alnotor.Warehouse.Compact.PlaySettings;
 using Alnotor.Warehouse.Compact.Config;
-using Alnotor.Warehouse.Compact.Exchanging.Http;
-using Alnotor.Warehouse.Compact.Exchanging.Markirovka;
 using Alnotor.CompactForms.CrashDetect;
-using Alnotor.DataCollection.Compact;
 using MobileSMARTS;
 
 namespace Alnotor.Warehouse.Compact
@@ -93,26 +74,26 @@ namespace Alnotor.Warehouse.Compact
         View _panelLayout;
         bool _startOnExitHandler = false;
 
-        private UsbBroadcastReceiver _usbCheckState;
-        private ConnectivityChangeBroadcastReceiver _connectionCheckState;
-        private ScreenLockReceiver screenLockReceiver;
+        private UsbBroadcastReceiver _usbCheckState = new UsbBroadcastReceiver();
+        private ConnectivityChangeBroadcastReceiver _connectionCheckState = new ConnectivityChangeBroadcastReceiver();
+        private ScreenLockReceiver screenLockReceiver = new ScreenLockReceiver();
         private ImageView _rfidPictureBox;
-        private static List<string> latestDevices;
-        private static List<string> modelsWhichRequireCamera;
+        private static List<string> latestDevices = new List<string> { "idata i3" };
+        private static List<string> modelsWhichRequireCamera = new List<string> { "evotor" };
         private bool isNeedToRestoreFonts;
         private bool registered;
         private ProgressMessage progress;
         private UIThread waitingMessageUIThread;
         private MyCustomProgressDialog waitingMessageDialog;
         private object uiThreadLock;
-        private static object _createLockObject;
+        private static object _createLockObject = new object();
         private IMenu oldMenu;
         private LinearLayout bottomBarLayout;
         private IHasKeyboardProcessingStrategy keyboardProcessingStrategy;
         private bool _startOnStartLoginHandler;
         private bool _startOnLoginHandler;
         private Func<KeyEvent, IEnumerable<KeyEvent>> _strategy;
-        private Dictionary<string, AppTextFontSize> _devicesWhichNeedChangeFontSize;
+        private Dictionary<string, AppTextFontSize> _devicesWhichNeedChangeFontSize = new Dictionary<string, AppTextFontSize> { { "default", new AppTextFontSize(14, 14, 16, 20) } };
         private string _incompatibleFirmwareMessage;
         private bool _loadPluginRequested;
 
@@ -721,7 +702,7 @@ namespace Alnotor.Warehouse.Compact
             if (sender is not null)
             {
                 FormStack.Opened -= FormStack_Opened;
-                Splash.Close(needAnimation: true);
+                Splash.Close();
 
                 if (FormOptions.Kiosk || FormOptions.KioskModeLockNeeded)
                 {
@@ -821,7 +802,7 @@ namespace Alnotor.Warehouse.Compact
             Finish();
             Java.Lang.JavaSystem.Exit(errorCode);
         }
-        HashSet<string> PDTRequiringDeviceRebootAfterInstallationPlugin;
+        HashSet<string> PDTRequiringDeviceRebootAfterInstallationPlugin = new HashSet<string>();
         async Task CheckAndRequestCameraPermission()
         {
             if (!CheckHavePermission(Android.Manifest.Permission.Camera))

@@ -1,0 +1,9 @@
+using System;
+
+namespace Alnotor.Barcoding.Hardware
+{
+    public interface IBarcodeSender
+    {
+        event EventHandler<ScanEventArgs> Scan;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Alnotor.CompactForms.ActionBar
+{
+    public enum ActionBarTheme
+    {
+        Light,
+        Dark
+    }
+}

@@ -1,0 +1,12 @@
+namespace Alnotor.CompactForms
+{
+    public enum DialogResult
+    {
+        None,
+        OK,
+        Cancel,
+        Yes,
+        No,
+        Always
+    }
+}

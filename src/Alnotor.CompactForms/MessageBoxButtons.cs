@@ -1,0 +1,10 @@
+namespace Alnotor.CompactForms
+{
+    public enum MessageBoxButtons
+    {
+        OK,
+        OKCancel,
+        YesNo,
+        YesNoAlways
+    }
+}

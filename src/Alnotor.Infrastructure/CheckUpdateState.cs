@@ -1,0 +1,8 @@
+namespace Alnotor.Infrastructure
+{
+    public enum CheckUpdateState
+    {
+        UpdateAvailable,
+        UpdateUnavailable
+    }
+}
