@@ -21,7 +21,7 @@ namespace Alnotor.CompactForms
             set
             {
                 _text = value;
-                if (FormStack.Current == this)
+                if (FormStack.Current == this && !Rebranding.HasBrandNameApplied)
                     FormStack.InvokeIfNeeded(() => FormStack.OwnerForm?.ActionBarManager?.SetTitle(_text), false);
             }
         }
@@ -82,7 +82,7 @@ namespace Alnotor.CompactForms
         protected TextView AddLabel(string text)
         {
             var label = new TextView(Context);
-            label.Text = text;
+            TextBlock.SetText(label, text);
             Content.AddView(label);
             return label;
         }

@@ -157,7 +157,15 @@ namespace Alnotor.CompactForms
             {
                 OwnerForm?.SetContentView(form.Content);
             }
-            OwnerForm?.ActionBarManager?.SetTitle(form.Text);
+            // a brand name stays the title; each form shows the action bar as configured
+            if (!Rebranding.HasBrandNameApplied && form.Text != null)
+                OwnerForm?.ActionBarManager?.SetTitle(form.Text);
+            OwnerForm?.ActionBarManager?.SetActionBarVisibility(OwnerForm.ActionBarShowDefault);
+            // without a hardware scanner the floating button scans with the camera
+            if (OwnerForm?.IsHardScannerPresent == true)
+                OwnerForm.HideFloatingButton();
+            else
+                OwnerForm?.ShowFloatingButton();
         }
 
         public static void UpdateDisplayMetricsParams()

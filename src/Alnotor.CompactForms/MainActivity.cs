@@ -198,6 +198,17 @@ namespace Alnotor.CompactForms
             return base.DispatchKeyEvent(e);
         }
 
+        public override void OnBackPressed()
+        {
+            if (RaiseFloatingButtonClickIfScannerActive())
+                return;
+            Form form = FormStack.Current;
+            if (form != null)
+                form.OnEscape();
+            else
+                base.OnBackPressed();
+        }
+
         /// <summary>True when the key event was cancelled (such events go through the keyboard strategy).</summary>
         protected bool NeedIgnoreCancelledKey(KeyEvent e)
         {

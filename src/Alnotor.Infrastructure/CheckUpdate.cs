@@ -48,8 +48,8 @@ namespace Alnotor.Infrastructure
         }
 
         /// <summary>
-        /// Checks in the background once the main activity listens (it subscribes on resume, after start-up);
-        /// without a description list nothing is raised.
+        /// Checks on the UI thread, after what it runs now (e.g. the Splash being started), once the main activity
+        /// listens (it subscribes on resume, after start-up); without a description list nothing is raised.
         /// </summary>
         public static void StartCheck()
         {
@@ -57,7 +57,7 @@ namespace Alnotor.Infrastructure
             {
                 for (int i = 0; i < 600 && UpdateAvailable == null; i++)
                     Thread.Sleep(1000);
-                Check();
+                new global::Android.OS.Handler(global::Android.OS.Looper.MainLooper).Post(Check);
             });
         }
 

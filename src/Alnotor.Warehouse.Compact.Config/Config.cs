@@ -14,7 +14,8 @@ namespace Alnotor.Warehouse.Compact.Config
     {
         private const string DemoAssetsFolder = "Demo";
 
-        public static Config Instance { get; private set; } = new Config();
+        // The product configuration is known from the start (read from the assets); LoadAssetsExtentions reads it again.
+        public static Config Instance { get; private set; } = Read();
 
         /// <summary>Type of the applications this product works with; null allows every application.</summary>
         public string AppTypeId { get; set; }
@@ -37,6 +38,11 @@ namespace Alnotor.Warehouse.Compact.Config
 
         public static void LoadAssetsExtentions()
         {
+            Instance = Read();
+        }
+
+        private static Config Read()
+        {
             var config = new Config();
             try
             {
@@ -56,7 +62,7 @@ namespace Alnotor.Warehouse.Compact.Config
                 Log.Write("Assets/Config.xml is not read: " + ex.Message);
             }
 
-            Instance = config;
+            return config;
         }
 
         /// <summary>Copies the demo application (Assets/Demo: ExchangeCache and Documents) into MainPath.</summary>

@@ -33,6 +33,8 @@ namespace Alnotor.Warehouse.Compact.Services
             {
                 lock (_lock)
                 {
+                    if (_timer != null)
+                        Log.Write("IntentPinger stopped", Log.LogType.DEBUG);
                     _timer?.Dispose();
                     _timer = null;
                 }
@@ -60,6 +62,7 @@ namespace Alnotor.Warehouse.Compact.Services
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
             LastPing = DateTime.Now;
+            Log.Write("MonitorService ping", Log.LogType.DEBUG);
             return StartCommandResult.Sticky;
         }
     }

@@ -15,6 +15,8 @@ namespace Alnotor.Warehouse.Compact
 
         public bool Canceled { get; private set; }
 
+        public bool StoppedByBarcode { get; private set; }
+
         protected override void OnLoad()
         {
             Text = Workflow?.Operation?.Name ?? LR.Get("Operation");
@@ -29,6 +31,16 @@ namespace Alnotor.Warehouse.Compact
 
             AddButton(LR.Get("Next"), Close);
             AddButton(LR.Get("Cancel"), Cancel);
+        }
+
+        /// <summary>A database link scanned instead of doing the step stops the workflow.</summary>
+        public override void OnBarcodeScan(string barcode)
+        {
+            if (barcode.StartsWith("mobilesmarts://"))
+            {
+                StoppedByBarcode = true;
+                Cancel();
+            }
         }
 
         public override void OnEscape()

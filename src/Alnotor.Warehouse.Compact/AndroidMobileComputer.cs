@@ -7,7 +7,6 @@ namespace Alnotor.Warehouse.Compact
 
         public static MobileComputer CreateAndroidMobile()
         {
-            Log.Write("Device: Android without a hardware scanner");
             return new AndroidMobileComputer();
         }
 

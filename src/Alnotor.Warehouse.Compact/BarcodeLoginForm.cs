@@ -18,7 +18,9 @@ namespace Alnotor.Warehouse.Compact
 
         protected override void OnLoad()
         {
-            Text = LR.Get("Login");
+            // with server authorization BaseForm has titled it
+            if (!AuthorizationService.IsForceAuth)
+                Text = LR.Get("Login");
             _prompt = AddLabel(LR.Get("Scan or enter the user ID"));
             _input = new EditText(Context);
             _input.SetSingleLine();

@@ -6,7 +6,18 @@ namespace Alnotor.Warehouse.Compact
 {
     public static class CommonDevice
     {
-        public static MobileComputer Current { get; set; }
+        private static MobileComputer _current;
+
+        public static MobileComputer Current
+        {
+            get { return _current; }
+            set
+            {
+                _current = value;
+                if (value != null)
+                    Log.Write("Device: " + value.GetType().Name);
+            }
+        }
 
         public static string GetDeviceId()
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using Alnotor.CompactForms;
 using Android.Widget;
 
@@ -61,25 +60,16 @@ namespace Alnotor.Warehouse.Compact
             Close();
         }
 
+        /// <summary>On the UI thread, as the server-wait dialog of BaseForm expects for "CheckConnection".</summary>
         private void Check()
         {
             for (int i = 0; i < _addresses.Length; i++)
             {
                 _results[i].Text = _addresses[i] + ": " + LR.Get("checking...");
+                var service = ManagerService.GetService(_addresses[i]);
+                var answers = service != null && service.CheckConnection();
+                _results[i].Text = _addresses[i] + ": " + (answers ? LR.Get("answers") : LR.Get("does not answer"));
             }
-
-            ThreadPool.QueueUserWorkItem(_ =>
-            {
-                for (int i = 0; i < _addresses.Length; i++)
-                {
-                    var address = _addresses[i];
-                    var label = _results[i];
-                    var service = ManagerService.GetService(address);
-                    var answers = service != null && service.CheckConnection();
-                    var text = address + ": " + (answers ? LR.Get("answers") : LR.Get("does not answer"));
-                    FormStack.InvokeIfNeeded(() => label.Text = text, false);
-                }
-            });
         }
     }
 }

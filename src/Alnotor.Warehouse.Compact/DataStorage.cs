@@ -30,6 +30,7 @@ namespace Alnotor.Warehouse.Compact
             }
             catch (AggregateException ex) when (ex.InnerException != null)
             {
+                Log.Write(messageName + ": " + ex.InnerException.Message, Log.LogType.Error);
                 ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
                 throw;
             }

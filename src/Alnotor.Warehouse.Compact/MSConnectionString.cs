@@ -30,7 +30,7 @@ namespace Alnotor.Warehouse.Compact
 
             var schemeEnd = url.IndexOf("://", StringComparison.Ordinal);
             if (schemeEnd <= 0)
-                throw new FormatException(LR.Get("Wrong database link: ") + url);
+                throw Wrong(url);
 
             var rest = url.Substring(schemeEnd + 3);
             var slash = rest.IndexOf('/');
@@ -38,7 +38,7 @@ namespace Alnotor.Warehouse.Compact
                 .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(h => h.Trim()).ToList();
             var baseId = slash < 0 ? "" : rest.Substring(slash + 1).Split('?', '#')[0].Trim('/');
             if (hosts.Count == 0 || baseId.Length == 0)
-                throw new FormatException(LR.Get("Wrong database link: ") + url);
+                throw Wrong(url);
 
             return new MSConnectionString
             {
@@ -47,6 +47,12 @@ namespace Alnotor.Warehouse.Compact
                 AltHosts = hosts.Skip(1).ToList(),
                 BaseIdentifierAsString = Uri.UnescapeDataString(baseId)
             };
+        }
+
+        private static FormatException Wrong(string url)
+        {
+            Log.Write(LR.Get("Wrong database link: ") + url, Log.LogType.Error);
+            return new FormatException(LR.Get("Wrong database link: ") + url);
         }
     }
 }

@@ -154,6 +154,9 @@ namespace Alnotor.Warehouse.Compact
                 var editor = global::Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(context).Edit();
                 editor.PutString("last_Version", ProgramVersion);
                 editor.Apply();
+                CheckUpdate.StartCheck();
+                // the application to open at start, named in the configuration file
+                FormStack.Session["forceSelectAppId"] = Configuration.AppSettings["forceSelectAppId"];
                 return true;
             }
             catch (Exception ex)
@@ -236,6 +239,7 @@ namespace Alnotor.Warehouse.Compact
         {
             _currentUser = null;
             _currentWarehouse = null;
+            ActionsApplication.Current = null;
             ActionSession.ActiveSession = null;
             Environment.Clear();
         }
@@ -263,6 +267,7 @@ namespace Alnotor.Warehouse.Compact
             DeinitializeAllDataAndServices();
             CurrentApp = info;
             ApplicationId = info?.Id;
+            ActionsApplication.Current = info == null ? null : new ActionsApplication(info);
 
             if (info != null && info.HasServerAuth && string.IsNullOrEmpty(AuthorizationService.ForceAuthPwd))
             {

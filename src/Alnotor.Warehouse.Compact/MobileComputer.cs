@@ -63,6 +63,7 @@ namespace Alnotor.Warehouse.Compact
         // A scanned barcode: PreviewScan, then Scan, then the current form.
         public void RaiseScan(string data)
         {
+            Log.Write("Scan: " + data);
             var args = new ScanEventArgs(data);
             PreviewScan?.Invoke(this, args);
             if (args.Handled)

@@ -13,6 +13,7 @@ namespace Alnotor.Warehouse.TaskRunning
     public class ActionWorkflow
     {
         private readonly Document _document;
+        private bool _stoppedByBarcode;
 
         private ActionWorkflow(Operation operation, Document document)
         {
@@ -55,7 +56,7 @@ namespace Alnotor.Warehouse.TaskRunning
             }
             catch (OperationCanceledException)
             {
-                state = ApplicationState.Canceled;
+                state = _stoppedByBarcode ? ApplicationState.StopByInstantAputBarcode : ApplicationState.Canceled;
             }
             catch (Exception ex)
             {
@@ -157,6 +158,7 @@ namespace Alnotor.Warehouse.TaskRunning
                     if (form != null && form.Workflow == this)
                     {
                         canceled = form.Canceled;
+                        _stoppedByBarcode = form.StoppedByBarcode;
                         closed.Set();
                     }
                 };

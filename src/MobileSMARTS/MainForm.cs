@@ -80,7 +80,8 @@ namespace Alnotor.Warehouse.Compact
 
 			UnregisterReceiver(_connectionCheckState);
 
-			UnregisterReceiver(screenLockReceiver);
+			if (registered)
+				UnregisterReceiver(screenLockReceiver);
 			UnregisterReceiver(_usbCheckState);
 
 			if (MainApp.IsDebug)

@@ -1,5 +1,6 @@
 // Stand-in for the Urovo scanner drivers: plain device classes, no vendor SDK.
 using Android.Content;
+using Android.Views;
 using Alnotor.Warehouse.Compact;
 
 namespace Alnotor.Compact.Hardware.Urovo
@@ -12,6 +13,7 @@ namespace Alnotor.Compact.Hardware.Urovo
     public class UrovoDT50MobileComputer : MobileComputer
     {
         public UrovoDT50MobileComputer(Context context) { }
+        public override Keycode? CustomEscapeKeyCode => Keycode.Clear;
     }
 }
 

@@ -88,7 +88,14 @@ namespace MobileSMARTS.Tests
             Assert.True(Log.Contains(text), $"'{text}' not in the log.\n--- log ---\n{Log}");
         }
 
-        public bool WaitForExit(int seconds = 30) => _process.WaitForExit(seconds * 1000);
+        // Waits for the exit, then for the last output and log lines.
+        public bool WaitForExit(int seconds = 30)
+        {
+            if (!_process.WaitForExit(seconds * 1000))
+                return false;
+            _process.WaitForExit();
+            return true;
+        }
 
         public int ExitCode => _process.ExitCode;
 

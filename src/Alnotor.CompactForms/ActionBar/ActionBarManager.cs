@@ -31,20 +31,18 @@ namespace Alnotor.CompactForms.ActionBar
 
         public bool IsInLandscapeMode { get; private set; }
 
-        public bool IsAnimating { get; private set; }
-
         public ActionBarTheme Theme { get; private set; } = ActionBarTheme.Light;
 
         public string Title => _title;
 
         public void StartAnimate()
         {
-            IsAnimating = true;
+            Log.Write("ActionBar: animation started", Log.LogType.FullDebug);
         }
 
         public void StopAnimate()
         {
-            IsAnimating = false;
+            Log.Write("ActionBar: animation stopped", Log.LogType.FullDebug);
         }
 
         public void InitializeActionBarDrawerToggle(DrawerLayout drawer, MaterialToolbar toolbar, bool landscape)

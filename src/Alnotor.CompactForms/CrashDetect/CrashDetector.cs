@@ -70,12 +70,14 @@ namespace Alnotor.CompactForms.CrashDetect
         {
             try
             {
+                // the device log (logcat) goes with the log files
+                (activity as MainActivity)?.DumpLogcat();
                 string logDir = Path.Combine(PathConfiguration.MainPath, "Log");
                 string[] files = Directory.Exists(logDir) ? Directory.GetFiles(logDir) : new string[0];
                 var intent = new Intent("android.intent.action.SEND");
                 intent.Type = "text/plain";
                 intent.PutExtra("android.intent.extra.SUBJECT", "Crash logs");
-                intent.PutExtra("android.intent.extra.TEXT", string.Join("\n", files));
+                intent.PutExtra("android.intent.extra.TEXT", string.Join("\n", files) + "\n" + Path.Combine(PathConfiguration.MainPath, "logcat.log"));
                 activity.StartActivity(intent);
             }
             catch (Exception e)

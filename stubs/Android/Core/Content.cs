@@ -1,84 +1,81 @@
-// Stand-in for Android.Content of Mono.Android: Context (core half), ContextWrapper, Intent, IntentFilter, receivers, preferences.
+// Stand-in for Android.Content of Mono.Android: Context (core half), Intent, IntentFilter, receivers, preferences, the package manager.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Android.Content.PM;
 using Android.Host;
 using Android.OS;
 
 namespace Android.Content
 {
     [Flags]
-    public enum ActivityFlags
-    {
-        NoHistory = 0x40000000, SingleTop = 0x20000000, NewTask = 0x10000000, ClearTop = 0x04000000, ClearTask = 0x00008000,
-        GrantReadUriPermission = 0x00000001, GrantWriteUriPermission = 0x00000002
-    }
+    public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 0x10000000, SingleTop = 0x20000000 }
 
     public enum FileCreationMode { Private = 0 }
 
     [Flags]
     public enum Bind { None = 0, AutoCreate = 1 }
 
-    // Core half of Context; the resources half (Resources, GetString, theme) is in UI/Context.Resources.cs.
     public abstract partial class Context : Java.Lang.Object
     {
         public const string AlarmService = "alarm";
         public const string DevicePolicyService = "device_policy";
-        public const string InputMethodService = "input_method";
         public const string WifiService = "wifi";
-
-        public virtual Context ApplicationContext => Android.App.Application.Context;
-        public virtual Looper MainLooper => Looper.MainLooper;
-        public virtual string PackageName => HostEnvironment.PackageName;
-        public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Instance;
-        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
-        public virtual Java.Lang.Object GetSystemService(string name) => HostEnvironment.GetSystemService(name);
-        public virtual void StartActivity(Intent intent) => ActivityHost.StartActivity(this, intent);
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => ActivityHost.UnregisterReceiver(receiver);
-        public virtual void SendBroadcast(Intent intent) => ActivityHost.SendBroadcast(this, intent);
-        public virtual void SendBroadcast(Intent intent, string receiverPermission) => ActivityHost.SendBroadcast(this, intent);
-        public virtual ComponentName StartService(Intent service) => ActivityHost.StartService(this, service);
-        public virtual ComponentName StartForegroundService(Intent service) => ActivityHost.StartService(this, service);
-        public virtual bool StopService(Intent service) => ActivityHost.StopService(service);
-        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => ActivityHost.BindService(this, service, conn);
-        public virtual void UnbindService(IServiceConnection conn) => ActivityHost.UnbindService(conn);
-
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>
         {
-            ActivityHost.RegisterReceiver(this, receiver, filter);
+            [AlarmService] = new Android.App.AlarmManager(),
+            [DevicePolicyService] = new Android.App.Admin.DevicePolicyManager(),
+            [WifiService] = new Android.Net.Wifi.WifiManager()
+        };
+
+        public Context ApplicationContext => HostEnvironment.Application;
+        public Looper MainLooper => Looper.MainLooper;
+        public ContentResolver ContentResolver => null;
+        public string PackageName => HostEnvironment.PackageName;
+        public PackageManager PackageManager { get; } = new PackageManager();
+        public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
+        public Java.Lang.Object GetSystemService(string name) => services.GetValueOrDefault(name);
+        public void StartActivity(Intent intent) => ActivityHost.StartActivity(intent);
+        public void SendBroadcast(Intent intent) => ActivityHost.SendBroadcast(intent);
+        public void SendBroadcast(Intent intent, string receiverPermission) => ActivityHost.SendBroadcast(intent);
+        public ComponentName StartService(Intent service) => ActivityHost.StartService(service);
+        public ComponentName StartForegroundService(Intent service) => ActivityHost.StartService(service);
+        public bool StopService(Intent service) => ActivityHost.StopService(service);
+        public bool BindService(Intent service, IServiceConnection conn, Bind flags) => ActivityHost.BindService(service, conn);
+        public void UnbindService(IServiceConnection conn) => ActivityHost.UnbindService(conn);
+        public Permission CheckSelfPermission(string permission) => HostEnvironment.IsGranted(permission) ? Permission.Granted : Permission.Denied;
+
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (ActivityHost.Receivers)
+                ActivityHost.Receivers.Add((this, receiver, filter));
             return null;
         }
 
-        public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) =>
-            HostEnvironment.IsGranted(permission) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (ActivityHost.Receivers)
+                if (ActivityHost.Receivers.RemoveAll(r => r.Receiver == receiver) == 0)
+                    throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
+        }
     }
 
-    public class ContextWrapper : Context
+    public class ContentResolver : Java.Lang.Object
     {
     }
 
-    public class ComponentName : Java.Lang.Object
+    public class ComponentName(string pkg, string cls) : Java.Lang.Object
     {
-        public ComponentName(string pkg, string cls)
+        public ComponentName(Context context, Type type) : this(HostEnvironment.PackageName, ActivityHost.JavaName(type))
         {
-            PackageName = pkg;
-            ClassName = cls;
         }
 
-        public ComponentName(Context context, Type type) : this(context?.PackageName ?? HostEnvironment.PackageName, ActivityHost.JavaName(type))
-        {
-            Type = type;
-        }
-
-        public string PackageName { get; }
-        public string ClassName { get; }
-        internal Type Type { get; }
-        public string FlattenToString() => PackageName + "/" + ClassName;
-        public override string ToString() => "ComponentInfo{" + FlattenToString() + "}";
-        public override bool Equals(object obj) => obj is ComponentName c && c.PackageName == PackageName && c.ClassName == ClassName;
+        public string PackageName => pkg;
+        public string ClassName => cls;
+        public string FlattenToString() => pkg + "/" + cls;
+        public override bool Equals(object obj) => obj is ComponentName c && c.FlattenToString() == FlattenToString();
         public override int GetHashCode() => FlattenToString().GetHashCode();
     }
 
@@ -86,30 +83,14 @@ namespace Android.Content
     {
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionChooser = "android.intent.action.CHOOSER";
-        public const string ExtraIntent = "android.intent.extra.INTENT";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraTitle = "android.intent.extra.TITLE";
         public const string ActionScreenOff = "android.intent.action.SCREEN_OFF";
         public const string ActionScreenOn = "android.intent.action.SCREEN_ON";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
+        internal List<string> Categories = new List<string>();
 
-        readonly List<string> categories = new List<string>();
-
-        public Intent()
-        {
-        }
-
-        public Intent(string action)
-        {
-            Action = action;
-        }
-
-        public Intent(string action, Android.Net.Uri uri)
+        public Intent(string action = null, Android.Net.Uri uri = null)
         {
             Action = action;
             Data = uri;
@@ -122,15 +103,9 @@ namespace Android.Content
 
         public Intent(Intent o)
         {
-            Action = o.Action;
-            Data = o.Data;
-            Type = o.Type;
-            Package = o.Package;
-            Component = o.Component;
-            Flags = o.Flags;
-            categories.AddRange(o.categories);
-            if (o.Extras != null)
-                Extras = new Bundle(o.Extras);
+            (Action, Data, Type, Package, Component, Flags, Categories) = (o.Action, o.Data, o.Type, o.Package, o.Component, o.Flags, o.Categories.ToList());
+            foreach (var p in o.Extras?.Values ?? [])
+                Put(p.Key, p.Value);
         }
 
         public string Action { get; set; }
@@ -138,111 +113,42 @@ namespace Android.Content
         public string DataString => Data?.ToString();
         public string Type { get; set; }
         public string Package { get; private set; }
-        public ComponentName Component { get; set; }
-        public ActivityFlags Flags { get; set; }
-        public ICollection<string> Categories => categories.Count == 0 ? null : categories;
+        public ComponentName Component { get; private set; }
+        public ActivityFlags Flags { get; private set; }
         public Bundle Extras { get; private set; }
-
-        public Intent SetData(Android.Net.Uri data)
-        {
-            Data = data;
-            Type = null;
-            return this;
-        }
-
-        public Intent SetType(string type)
-        {
-            Type = type;
-            Data = null;
-            return this;
-        }
-
-        public Intent SetDataAndType(Android.Net.Uri data, string type)
-        {
-            Data = data;
-            Type = type;
-            return this;
-        }
-
-        public Intent SetPackage(string packageName)
-        {
-            Package = packageName;
-            return this;
-        }
-
-        public Intent SetComponent(ComponentName component)
-        {
-            Component = component;
-            return this;
-        }
-
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
-
-        public Intent AddCategory(string category)
-        {
-            if (!categories.Contains(category))
-                categories.Add(category);
-            return this;
-        }
-
-        Intent Put(string name, object value)
-        {
-            (Extras ??= new Bundle()).Values[name] = value;
-            return this;
-        }
-
+        public Intent SetData(Android.Net.Uri data) => SetDataAndType(data, null);
+        public bool HasExtra(string name) => Extras?.ContainsKey(name) == true;
+        public bool GetBooleanExtra(string name, bool defaultValue) => Extras == null ? defaultValue : Extras.GetBoolean(name, defaultValue);
         public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, bool value) => Put(name, value);
-        public Intent PutExtra(string name, int value) => Put(name, value);
-        public Intent PutExtra(string name, long value) => Put(name, value);
-        public Intent PutExtra(string name, Java.Lang.Object value) => Put(name, value);
-        public static Intent CreateChooser(Intent target, string title) => new Intent(ActionChooser).Put(ExtraIntent, target).Put(ExtraTitle, title);
-        public bool HasExtra(string name) => Extras != null && Extras.ContainsKey(name);
-        public string GetStringExtra(string name) => Extras?.GetString(name);
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras == null ? defaultValue : Extras.GetBoolean(name, defaultValue);
-        public int GetIntExtra(string name, int defaultValue) => Extras == null ? defaultValue : Extras.GetInt(name, defaultValue);
+        public Intent AddCategory(string category) => With(() => Categories.Add(category));
+        public Intent AddFlags(ActivityFlags flags) => With(() => Flags |= flags);
+        public Intent SetComponent(ComponentName component) => With(() => Component = component);
+        public Intent SetPackage(string packageName) => With(() => Package = packageName);
+        public Intent SetDataAndType(Android.Net.Uri data, string type) => With(() => (Data, Type) = (data, type));
 
-        // The console form of an intent: action, data, type, target, extras.
+        Intent Put(string name, object value) => With(() => (Extras ??= new Bundle()).Values[name] = value);
+
+        Intent With(Action change)
+        {
+            change();
+            return this;
+        }
+
         public override string ToString()
         {
-            var parts = new List<string> { Action ?? "(no action)" };
-            if (Data != null)
-                parts.Add(Data.ToString());
-            if (Type != null)
-                parts.Add("type=" + Type);
-            if (Component != null)
-                parts.Add("component=" + Component.FlattenToString());
-            else if (Package != null)
-                parts.Add("package=" + Package);
-            if (Extras != null)
-                parts.AddRange(Extras.Values.Select(p => p.Key + "=" + p.Value));
-            return string.Join(" ", parts);
+            var parts = new List<string> { Action ?? "(no action)", Data?.ToString(), Type == null ? null : "type=" + Type,
+                Component != null ? "component=" + Component.FlattenToString() : Package == null ? null : "package=" + Package };
+            parts.AddRange(Extras?.Values.Select(p => p.Key + "=" + p.Value) ?? Enumerable.Empty<string>());
+            return string.Join(" ", parts.Where(s => s != null));
         }
     }
 
-    public class IntentFilter : Java.Lang.Object
+    public class IntentFilter(string action = null) : Java.Lang.Object
     {
-        readonly List<string> actions = new List<string>();
+        readonly List<string> actions = new List<string> { action };
 
-        public IntentFilter()
-        {
-        }
-
-        public IntentFilter(string action)
-        {
-            AddAction(action);
-        }
-
-        public void AddAction(string action)
-        {
-            if (action != null && !actions.Contains(action))
-                actions.Add(action);
-        }
-
+        public void AddAction(string action) => actions.Add(action);
         internal bool Matches(Intent intent) => intent.Action != null && actions.Contains(intent.Action);
     }
 
@@ -256,7 +162,6 @@ namespace Android.Content
     {
         public string Name { get; set; }
         public bool DirectBootAware { get; set; }
-        public bool Enabled { get; set; } = true;
         public bool Exported { get; set; }
     }
 
@@ -272,24 +177,19 @@ namespace Android.Content
         ISharedPreferencesEditor Edit();
         bool GetBoolean(string key, bool defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
         string GetString(string key, string defValue);
     }
 
     public interface ISharedPreferencesEditor : Java.Lang.IJavaObject
     {
-        ISharedPreferencesEditor Clear();
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor Remove(string key);
         bool Commit();
         void Apply();
     }
 
-    // One XML file per name under <data>/shared_prefs, in Android's own format, so values survive a restart.
-    class SharedPreferences : Java.Lang.Object, ISharedPreferences
+    class SharedPreferences : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
     {
         static readonly Dictionary<string, SharedPreferences> open = new Dictionary<string, SharedPreferences>();
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -298,121 +198,115 @@ namespace Android.Content
         SharedPreferences(string name)
         {
             file = Path.Combine(HostEnvironment.DataDir, "shared_prefs", name + ".xml");
-            if (!File.Exists(file))
-                return;
-            foreach (var e in XDocument.Load(file).Root.Elements())
-            {
-                string v = (string)e.Attribute("value");
-                values[(string)e.Attribute("name")] = e.Name.LocalName switch
-                {
-                    "boolean" => bool.Parse(v),
-                    "int" => int.Parse(v, CultureInfo.InvariantCulture),
-                    "long" => long.Parse(v, CultureInfo.InvariantCulture),
-                    _ => e.Value
-                };
-            }
+            if (File.Exists(file))
+                foreach (var e in XDocument.Load(file).Root.Elements())
+                    values[(string)e.Attribute("name")] = e.Name.LocalName == "boolean" ? (bool)e.Attribute("value") : e.Name.LocalName == "int" ? (int)e.Attribute("value") : e.Value;
         }
 
         internal static SharedPreferences Get(string name)
         {
             lock (open)
-            {
-                if (!open.TryGetValue(name, out var p))
-                    open[name] = p = new SharedPreferences(name);
-                return p;
-            }
+                return open.TryGetValue(name, out var p) ? p : open[name] = new SharedPreferences(name);
         }
 
-        public bool Contains(string key)
-        {
-            lock (values)
-                return values.ContainsKey(key);
-        }
+        public bool Contains(string key) => Read<object>(key, null) != null;
+        public bool GetBoolean(string key, bool defValue) => Read(key, defValue);
+        public int GetInt(string key, int defValue) => Read(key, defValue);
+        public string GetString(string key, string defValue) => Read(key, defValue);
+        public ISharedPreferencesEditor Edit() => this;
+        public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
+        public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
+        public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
+        public void Apply() => Commit();
 
         T Read<T>(string key, T defValue)
         {
             lock (values)
-            {
-                if (!values.TryGetValue(key, out var v))
-                    return defValue;
-                return v is T t ? t : throw new InvalidCastException(v.GetType().Name + " cannot be cast to " + typeof(T).Name);
-            }
+                return !values.TryGetValue(key, out var v) || v == null ? defValue : v is T t ? t : throw new InvalidCastException(v.GetType().Name + " cannot be cast to " + typeof(T).Name);
         }
 
-        public bool GetBoolean(string key, bool defValue) => Read(key, defValue);
-        public int GetInt(string key, int defValue) => Read(key, defValue);
-        public long GetLong(string key, long defValue) => Read(key, defValue);
-        public string GetString(string key, string defValue) => Read(key, defValue);
-        public ISharedPreferencesEditor Edit() => new Editor(this);
+        ISharedPreferencesEditor Put(string key, object value)
+        {
+            lock (values)
+                values[key] = value;
+            return this;
+        }
 
-        void Write(bool clear, Dictionary<string, object> changes)
+        public bool Commit()
         {
             lock (values)
             {
-                if (clear)
-                    values.Clear();
-                foreach (var c in changes)
-                {
-                    if (c.Value == null)
-                        values.Remove(c.Key);
-                    else
-                        values[c.Key] = c.Value;
-                }
-                var root = new XElement("map", values.Select(p => p.Value switch
-                {
-                    bool b => new XElement("boolean", new XAttribute("name", p.Key), new XAttribute("value", b ? "true" : "false")),
-                    int i => new XElement("int", new XAttribute("name", p.Key), new XAttribute("value", i)),
-                    long l => new XElement("long", new XAttribute("name", p.Key), new XAttribute("value", l)),
-                    _ => new XElement("string", new XAttribute("name", p.Key), p.Value.ToString())
-                }));
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
-                new XDocument(new XDeclaration("1.0", "utf-8", "yes"), root).Save(file);
+                new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("map", values.Where(p => p.Value != null).Select(p => p.Value is string
+                    ? new XElement("string", new XAttribute("name", p.Key), p.Value)
+                    : new XElement(p.Value is bool ? "boolean" : "int", new XAttribute("name", p.Key), new XAttribute("value", p.Value))))).Save(file);
             }
+            return true;
         }
+    }
+}
 
-        class Editor : Java.Lang.Object, ISharedPreferencesEditor
-        {
-            readonly SharedPreferences prefs;
-            readonly Dictionary<string, object> changes = new Dictionary<string, object>();
-            bool clear;
+namespace Android.Content.PM
+{
+    public enum Permission { Granted = 0, Denied = -1 }
 
-            public Editor(SharedPreferences prefs)
+    [Flags]
+    public enum PackageInfoFlags { Receivers = 2, Services = 4, Permissions = 4096 }
+
+    [Flags]
+    public enum ConfigChanges { Keyboard = 16, KeyboardHidden = 32, Orientation = 128, ScreenSize = 1024 }
+
+    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, Sensor = 4, SensorLandscape = 6, ReverseLandscape = 8 }
+
+    public class ServiceInfo : Java.Lang.Object
+    {
+        public string Name { get; init; }
+        public string PackageName { get; init; }
+    }
+
+    public class ActivityInfo : ServiceInfo
+    {
+    }
+
+    public class ResolveInfo : Java.Lang.Object
+    {
+        public ServiceInfo ServiceInfo { get; init; }
+        public ActivityInfo ActivityInfo { get; init; }
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string VersionName { get; init; }
+        public IList<string> RequestedPermissions { get; init; }
+        public IList<ServiceInfo> Services { get; init; }
+    }
+
+    public class PackageManager : Java.Lang.Object
+    {
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => packageName == HostEnvironment.PackageName
+            ? new PackageInfo
             {
-                this.prefs = prefs;
+                VersionName = HostEnvironment.VersionName,
+                RequestedPermissions = HostEnvironment.RequestedPermissions,
+                Services = ActivityHost.AppTypes<Android.App.ServiceAttribute>().Select(t => new ServiceInfo { Name = ActivityHost.JavaName(t), PackageName = packageName }).ToList()
             }
+            : HostEnvironment.InstalledPackages.TryGetValue(packageName, out var actions)
+            ? new PackageInfo { VersionName = "1.0", RequestedPermissions = [], Services = actions.Select(a => new ServiceInfo { Name = a, PackageName = packageName }).ToList() }
+            : throw new Java.Lang.Throwable("NameNotFoundException: " + packageName);
 
-            ISharedPreferencesEditor Put(string key, object value)
-            {
-                lock (changes)
-                    changes[key] = value;
-                return this;
-            }
+        public IList<PackageInfo> GetInstalledPackages(PackageInfoFlags flags) =>
+            HostEnvironment.InstalledPackages.Keys.Prepend(HostEnvironment.PackageName).Select(p => GetPackageInfo(p, flags)).ToList();
 
-            public ISharedPreferencesEditor Clear()
-            {
-                clear = true;
-                return this;
-            }
+        public IList<ResolveInfo> QueryIntentServices(Intent intent, PackageInfoFlags flags) =>
+            Resolve<Android.App.ServiceAttribute>(intent).Select(c => new ResolveInfo { ServiceInfo = new ServiceInfo { Name = c.ClassName, PackageName = c.PackageName } }).ToList();
 
-            public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
-            public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
-            public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-            public void Apply() => Commit();
+        public IList<ResolveInfo> QueryBroadcastReceivers(Intent intent, PackageInfoFlags flags) =>
+            Resolve<BroadcastReceiverAttribute>(intent).Select(c => new ResolveInfo { ActivityInfo = new ActivityInfo { Name = c.ClassName, PackageName = c.PackageName } }).ToList();
 
-            public bool Commit()
-            {
-                Dictionary<string, object> copy;
-                lock (changes)
-                {
-                    copy = new Dictionary<string, object>(changes);
-                    changes.Clear();
-                }
-                prefs.Write(clear, copy);
-                clear = false;
-                return true;
-            }
-        }
+        static IEnumerable<ComponentName> Resolve<TAttr>(Intent intent) where TAttr : Attribute =>
+            ActivityHost.Find<TAttr>(intent).Select(t => new ComponentName(HostEnvironment.PackageName, ActivityHost.JavaName(t))).Concat(ActivityHost.Foreign(intent, true));
+
+        public Intent GetLaunchIntentForPackage(string packageName) => HostEnvironment.InstalledPackages.ContainsKey(packageName)
+            ? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).SetPackage(packageName) : null;
     }
 }

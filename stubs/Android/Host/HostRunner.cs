@@ -1,6 +1,7 @@
 // Stand-in for the device boot and the user: parses the host options, starts the launcher activity, runs the main looper and the console commands.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -13,17 +14,13 @@ namespace Android.Host
 {
     public static class HostRunner
     {
-        const int SettleMillis = 300;
-        const int SoonMillis = 1500;
-        const int MaxWaitMillis = 5000;
-        static volatile bool endOfInput;
-
         public static int Run(string[] args, Type launcherActivity)
         {
-            var launch = new Intent();
+            var launch = new Intent(Intent.ActionMain);
             try
             {
-                ParseOptions(args, launch);
+                for (int i = 0; i < args.Length; i += 2)
+                    Option(args[i], i + 1 < args.Length ? args[i + 1] : throw new ArgumentException("missing value for " + args[i]), launch);
             }
             catch (ArgumentException e)
             {
@@ -33,134 +30,62 @@ namespace Android.Host
                 return 2;
             }
             HostEnvironment.AppAssembly = launcherActivity.Assembly;
-            HostEnvironment.LauncherType = launcherActivity;
-            ReadManifest();
+            string manifest = Path.Combine(HostEnvironment.BaseDir, "Properties", "AndroidManifest.xml");
+            HostEnvironment.PackageName = launcherActivity.Assembly.GetName().Name.ToLowerInvariant();
+            if (File.Exists(manifest))
+            {
+                XNamespace android = "http://schemas.android.com/apk/res/android";
+                var root = XDocument.Load(manifest).Root;
+                HostEnvironment.PackageName = (string)root.Attribute("package");
+                HostEnvironment.VersionName = (string)root.Attribute(android + "versionName") ?? "1.0";
+                HostEnvironment.RequestedPermissions = root.Elements("uses-permission").Select(e => (string)e.Attribute(android + "name")).ToList();
+            }
             Directory.CreateDirectory(HostEnvironment.StorageDir);
             Directory.CreateDirectory(HostEnvironment.DataDir);
-
             Looper.PrepareMainLooper();
             var looper = Looper.MainLooper;
             AppDomain.CurrentDomain.UnhandledException += (s, e) =>
-            {
-                var handler = Java.Lang.Thread.DefaultUncaughtExceptionHandler;
-                if (handler != null && e.ExceptionObject is Exception ex)
-                    handler.UncaughtException(Java.Lang.Thread.CurrentThread(), Java.Lang.Throwable.FromException(ex));
-            };
+                Java.Lang.Thread.DefaultUncaughtExceptionHandler?.UncaughtException(Java.Lang.Thread.CurrentThread(), Java.Lang.Throwable.FromException((Exception)e.ExceptionObject));
             HostEnvironment.Application = new Application();
-            HostEnvironment.Application.OnCreate();
-
-            launch.Action ??= Intent.ActionMain;
             if (launch.Action == Intent.ActionMain)
                 launch.AddCategory(Intent.CategoryLauncher);
-            launch.SetComponent(new ComponentName(HostEnvironment.Application, launcherActivity));
-            launch.AddFlags(ActivityFlags.NewTask);
-            HostEnvironment.Application.StartActivity(launch);
-
-            var reader = new Thread(() => ReadCommands(looper)) { IsBackground = true, Name = "console" };
-            reader.Start();
-
+            HostEnvironment.Application.StartActivity(launch.SetComponent(new ComponentName(HostEnvironment.Application, launcherActivity)).AddFlags(ActivityFlags.NewTask));
+            new Thread(() => ReadCommands(looper)) { IsBackground = true, Name = "console" }.Start();
             bool dirty = true;
             while (true)
             {
-                if (looper.RunNext(50) > 0)
+                if (looper.RunNext(50))
                     dirty = true;
                 if (dirty && !looper.HasDueWork)
                 {
                     dirty = false;
                     PrintScreen();
                 }
-                if (endOfInput && looper.IsIdle(SettleMillis, SoonMillis))
-                {
-                    PrintScreen();
-                    HostEnvironment.Exit(0);
-                }
             }
         }
 
-        static void ParseOptions(string[] args, Intent launch)
+        static void Option(string name, string value, Intent launch)
         {
-            for (int i = 0; i < args.Length; i++)
+            var list = value.Split(new[] { ',', ':' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
+            var kv = value.Split('=', 2);
+            var options = new Dictionary<string, Action>
             {
-                string name = args[i];
-                if (i + 1 >= args.Length)
-                    throw new ArgumentException("missing value for " + name);
-                string value = args[++i];
-                switch (name)
-                {
-                    case "--manufacturer":
-                        Build.Manufacturer = value;
-                        break;
-                    case "--model":
-                        Build.Model = value;
-                        break;
-                    case "--display":
-                        Build.Display = value;
-                        break;
-                    case "--sdk":
-                        if (!int.TryParse(value, out int sdk))
-                            throw new ArgumentException("--sdk needs a number");
-                        Build.VERSION.SdkInt = (BuildVersionCodes)sdk;
-                        break;
-                    case "--storage":
-                        HostEnvironment.StorageDir = Path.GetFullPath(value);
-                        break;
-                    case "--data":
-                        HostEnvironment.DataDir = Path.GetFullPath(value);
-                        break;
-                    case "--grant":
-                        foreach (var p in value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
-                            HostEnvironment.Grant(p);
-                        break;
-                    case "--package":
-                        var parts = value.Split(':', 2);
-                        HostEnvironment.InstalledPackages[parts[0]] = parts.Length > 1
-                            ? parts[1].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList() : new List<string>();
-                        break;
-                    case "--action":
-                        launch.Action = value;
-                        break;
-                    case "--uri":
-                        launch.SetData(Android.Net.Uri.Parse(value));
-                        break;
-                    case "--extra":
-                        var kv = KeyValue(value, name);
-                        launch.PutExtra(kv.Key, kv.Value);
-                        break;
-                    case "--sysprop":
-                        var prop = KeyValue(value, name);
-                        HostEnvironment.SystemProperties[prop.Key] = prop.Value;
-                        break;
-                    default:
-                        throw new ArgumentException("unknown option " + name);
-                }
-            }
-        }
-
-        static KeyValuePair<string, string> KeyValue(string text, string option)
-        {
-            int eq = text.IndexOf('=');
-            if (eq <= 0)
-                throw new ArgumentException(option + " needs key=value");
-            return new KeyValuePair<string, string>(text.Substring(0, eq), text.Substring(eq + 1));
-        }
-
-        static void ReadManifest()
-        {
-            string file = Path.Combine(HostEnvironment.BaseDir, "Properties", "AndroidManifest.xml");
-            if (!File.Exists(file))
-            {
-                HostEnvironment.PackageName = HostEnvironment.AppAssembly.GetName().Name.ToLowerInvariant();
-                return;
-            }
-            XNamespace android = "http://schemas.android.com/apk/res/android";
-            var root = XDocument.Load(file).Root;
-            HostEnvironment.HasManifest = true;
-            HostEnvironment.PackageName = (string)root.Attribute("package");
-            HostEnvironment.VersionName = (string)root.Attribute(android + "versionName") ?? "1.0";
-            HostEnvironment.VersionCode = int.TryParse((string)root.Attribute(android + "versionCode"), out int code) ? code : 1;
-            HostEnvironment.RequestedPermissions = root.Elements("uses-permission").Select(e => (string)e.Attribute(android + "name")).ToList();
-            foreach (var p in root.Descendants("provider"))
-                HostEnvironment.ProviderAuthorities.AddRange(((string)p.Attribute(android + "authorities") ?? "").Split(';'));
+                ["--manufacturer"] = () => Build.Manufacturer = value,
+                ["--model"] = () => Build.Model = value,
+                ["--display"] = () => Build.Display = value,
+                ["--sdk"] = () => Build.VERSION.SdkInt = int.TryParse(value, out int sdk) ? (BuildVersionCodes)sdk : throw new ArgumentException("--sdk needs a number"),
+                ["--storage"] = () => HostEnvironment.StorageDir = Path.GetFullPath(value),
+                ["--data"] = () => HostEnvironment.DataDir = Path.GetFullPath(value),
+                ["--grant"] = () => list.ForEach(HostEnvironment.Grant),
+                ["--package"] = () => HostEnvironment.InstalledPackages[value.Split(':')[0]] = list.Skip(1).ToList(),
+                ["--action"] = () => launch.Action = value,
+                ["--uri"] = () => launch.SetData(Android.Net.Uri.Parse(value)),
+                ["--extra"] = () => launch.PutExtra(kv[0], kv[1]),
+                ["--sysprop"] = () => HostEnvironment.SystemProperties[kv[0]] = kv[1]
+            };
+            if ((name == "--extra" || name == "--sysprop") && (kv.Length < 2 || kv[0] == ""))
+                throw new ArgumentException(name + " needs key=value");
+            (options.GetValueOrDefault(name) ?? throw new ArgumentException("unknown option " + name))();
         }
 
         static void PrintScreen()
@@ -175,104 +100,56 @@ namespace Android.Host
             }
         }
 
-        // Each command waits until the app has settled, then runs on the main looper.
         static void ReadCommands(Looper looper)
         {
-            string line;
-            while ((line = Console.In.ReadLine()) != null)
+            while (true)
             {
-                line = line.Trim();
-                if (line.Length == 0 || line.StartsWith("#"))
+                string line = Console.In.ReadLine()?.Trim() ?? "quit";
+                if (line.Length == 0 || line.StartsWith('#'))
                     continue;
-                WaitIdle(looper);
-                using (var done = new ManualResetEventSlim())
+                var waited = Stopwatch.StartNew();
+                while (!looper.IsIdle(300, 1500) && waited.ElapsedMilliseconds < 5000)
+                    Thread.Sleep(20);
+                using var done = new ManualResetEventSlim();
+                looper.Enqueue(() =>
                 {
-                    string command = line;
-                    looper.Enqueue(() =>
+                    try
                     {
-                        try
-                        {
-                            Execute(command);
-                        }
-                        finally
-                        {
-                            done.Set();
-                        }
-                    }, 0, null, null);
-                    done.Wait();
-                }
+                        Execute(line);
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                });
+                done.Wait();
             }
-            WaitIdle(looper);
-            endOfInput = true;
-            looper.Wake();
-        }
-
-        static void WaitIdle(Looper looper)
-        {
-            var waited = System.Diagnostics.Stopwatch.StartNew();
-            while (!looper.IsIdle(SettleMillis, SoonMillis) && waited.ElapsedMilliseconds < MaxWaitMillis)
-                Thread.Sleep(20);
         }
 
         static void Execute(string line)
         {
-            int space = line.IndexOf(' ');
-            string verb = space < 0 ? line : line.Substring(0, space);
-            string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
-            switch (verb)
+            var words = line.Split(' ', 2);
+            string rest = words.Length > 1 ? words[1].Trim() : "";
+            var commands = new Dictionary<string, Action>
             {
-                case "screen":
-                    HostEnvironment.Output(Screen.Render());
-                    break;
-                case "click":
-                    if (!Screen.Click(rest))
-                        HostEnvironment.Output("no such button: " + rest);
-                    break;
-                case "type":
-                    if (!Screen.Type(rest))
-                        HostEnvironment.Output("no edit box");
-                    break;
-                case "scan":
-                    Screen.Scan(rest);
-                    break;
-                case "key":
-                    Screen.Key(rest);
-                    break;
-                case "back":
-                    Screen.Back();
-                    break;
-                case "rotate":
-                    ActivityHost.Rotate();
-                    break;
-                case "recreate":
-                    var top = HostEnvironment.TopActivity;
-                    if (top != null)
-                        ActivityHost.Recreate(top);
-                    break;
-                case "broadcast":
-                    var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    if (words.Length == 0)
-                    {
-                        HostEnvironment.Output("usage: broadcast ACTION [k=v ...]");
-                        break;
-                    }
-                    var intent = new Intent(words[0]);
-                    foreach (var w in words.Skip(1))
-                    {
-                        int eq = w.IndexOf('=');
-                        if (eq > 0)
-                            intent.PutExtra(w.Substring(0, eq), w.Substring(eq + 1));
-                    }
-                    HostEnvironment.Application.SendBroadcast(intent);
-                    break;
-                case "quit":
+                ["screen"] = () => HostEnvironment.Output(Screen.Render()),
+                ["click"] = () => HostEnvironment.Output(Screen.Click(rest) ? null : "no such button: " + rest),
+                ["type"] = () => HostEnvironment.Output(Screen.Type(rest) ? null : "no edit box"),
+                ["scan"] = () => Screen.Scan(rest),
+                ["key"] = () => Screen.Key(rest),
+                ["back"] = Screen.Back,
+                ["rotate"] = ActivityHost.Rotate,
+                ["recreate"] = () => ActivityHost.Recreate(ActivityHost.Top),
+                ["broadcast"] = () => HostEnvironment.Application.SendBroadcast(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(w => w.Split('=', 2))
+                    .Where(kv => kv.Length == 2).Aggregate(new Intent(rest.Split(' ')[0]), (intent, kv) => intent.PutExtra(kv[0], kv[1]))),
+                ["quit"] = () =>
+                {
                     PrintScreen();
+                    ActivityHost.Quit();
                     HostEnvironment.Exit(0);
-                    break;
-                default:
-                    HostEnvironment.Output("unknown command: " + line);
-                    break;
-            }
+                }
+            };
+            (commands.GetValueOrDefault(words[0]) ?? (() => HostEnvironment.Output("unknown command: " + line)))();
             PrintScreen();
         }
     }

@@ -16,66 +16,50 @@ namespace Android.Host
         static readonly List<string> toasts = new List<string>();
         static string lastBody;
 
+        record Item(string Line, string Label = null, System.Action Click = null, EditText Edit = null);
+
         internal static void AddToast(string text)
         {
             lock (toasts)
-                toasts.Add(text ?? "");
-        }
-
-        // one item on the screen: its text line and, when it can be clicked, what a click does
-        class Item
-        {
-            public string Line;
-            public string Label;
-            public System.Action Click;
-            public EditText Edit;
+                toasts.Add("(toast) " + text);
         }
 
         public static string Render()
         {
-            var lines = Lines();
             lock (toasts)
-                lines.AddRange(toasts.Select(t => "(toast) " + t));
-            return string.Join("\n", lines);
+                return string.Join("\n", Lines().Concat(toasts));
         }
 
         public static void PrintIfChanged()
         {
             string body = string.Join("\n", Lines());
-            string[] pending;
-            lock (toasts)
-            {
-                pending = toasts.ToArray();
-                toasts.Clear();
-            }
             var lines = new List<string>();
             if (body != lastBody)
-                lines.Add(body);
-            lastBody = body;
-            lines.AddRange(pending.Select(t => "(toast) " + t));
+                lines.Add(lastBody = body);
+            lock (toasts)
+            {
+                lines.AddRange(toasts);
+                toasts.Clear();
+            }
             if (lines.Count > 0)
                 HostEnvironment.Output(string.Join("\n", lines));
         }
 
         public static bool Click(string text)
         {
-            string t = (text ?? "").Trim();
-            if (t.Length > 1 && t[0] == '[' && t[t.Length - 1] == ']')
-                t = t.Substring(1, t.Length - 2).Trim();
+            string t = text.Trim();
+            if (t.Length > 1 && t[0] == '[' && t[^1] == ']')
+                t = t[1..^1].Trim();
             var (content, dialogs) = Screenful();
             var items = dialogs.Concat(content).Where(i => i.Click != null).ToList();
-            var hit = items.FirstOrDefault(i => i.Label == t)
-                      ?? items.FirstOrDefault(i => string.Equals(i.Label, t, StringComparison.OrdinalIgnoreCase));
-            if (hit == null)
-                return false;
-            hit.Click();
-            return true;
+            var hit = items.FirstOrDefault(i => i.Label == t) ?? items.FirstOrDefault(i => string.Equals(i.Label, t, StringComparison.OrdinalIgnoreCase));
+            hit?.Click();
+            return hit != null;
         }
 
         public static bool Type(string text)
         {
-            var (content, dialogs) = Screenful();
-            var edits = (dialogs.Any(i => i.Edit != null) ? dialogs : content).Select(i => i.Edit).Where(e => e != null).ToList();
+            var edits = Screenful().content.Select(i => i.Edit).Where(e => e != null).ToList();
             var edit = edits.FirstOrDefault(e => e.IsFocused) ?? edits.FirstOrDefault();
             if (edit == null)
                 return false;
@@ -87,71 +71,49 @@ namespace Android.Host
 
         public static void Scan(string text)
         {
-            var activity = HostEnvironment.TopActivity;
-            if (activity == null)
+            var a = HostEnvironment.TopActivity;
+            if (a == null)
                 return;
-            foreach (char c in text ?? "")
+            foreach (char c in text)
             {
-                var code = KeyEvent.ForChar(c, out var meta);
-                long now = Android.OS.SystemClock.UptimeMillis();
-                activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, code, c, meta, now));
-                activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, code, c, meta, now));
+                long now = OS.SystemClock.UptimeMillis();
+                a.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, c, now));
+                a.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, c, now));
             }
-            Press(activity, Keycode.Enter);
+            Press(a, Keycode.Enter);
         }
 
-        public static void Key(string keycodeName)
+        public static void Key(string name)
         {
-            string n = (keycodeName ?? "").Trim();
-            if (n.StartsWith("KEYCODE_", StringComparison.OrdinalIgnoreCase))
-                n = n.Substring(8);
-            n = n.Replace("_", "");
-            Keycode code;
+            string n = name.Trim().Replace("_", "");
+            if (n.StartsWith("KEYCODE", StringComparison.OrdinalIgnoreCase))
+                n = n.Substring(7);
+            var a = HostEnvironment.TopActivity;
             if (n.Length == 1 && char.IsDigit(n[0]))
-                code = Keycode.Num0 + (n[0] - '0');
-            else if (int.TryParse(n, out int number) && number > 9)
-                code = (Keycode)number;
-            else if (!Enum.TryParse(n, true, out code) || int.TryParse(n, out _))
-            {
-                HostEnvironment.Output("no such key: " + keycodeName);
-                return;
-            }
-            var activity = HostEnvironment.TopActivity;
-            if (activity != null)
-                Press(activity, code);
+                Press(a, Keycode.Num0 + (n[0] - '0'));
+            else if (Enum.TryParse(n, true, out Keycode code))
+                Press(a, code);
+            else
+                HostEnvironment.Output("no such key: " + name);
         }
 
         public static void Back()
         {
-            var activity = HostEnvironment.TopActivity;
-            if (activity == null)
-                return;
-            var dialog = activity.Dialogs.LastOrDefault();
-            if (dialog != null)
-                dialog.OnBackPressed();
-            else
-                activity.OnBackPressed();
+            var a = HostEnvironment.TopActivity;
+            Dialog d;
+            lock (Dialog.Lock)
+                d = a?.Dialogs.LastOrDefault();
+            if (d == null)
+                a?.OnBackPressed();
+            else if (d.Cancelable)
+                d.Cancel();
         }
 
-        static void Press(Activity activity, Keycode code)
+        static void Press(Activity a, Keycode code)
         {
-            long now = Android.OS.SystemClock.UptimeMillis();
-            activity.DispatchKeyEvent(new KeyEvent(now, now, KeyEventActions.Down, code, 0));
-            activity.DispatchKeyEvent(new KeyEvent(now, now, KeyEventActions.Up, code, 0));
-        }
-
-        // the top activity's content and its dialogs (the topmost first)
-        static (List<Item> content, List<Item> dialogs) Screenful()
-        {
-            var activity = HostEnvironment.TopActivity;
-            var content = new List<Item> { new Item { Line = "== " + (activity == null ? "(no activity)" : activity.GetType().Name) + " ==" } };
-            var dialogs = new List<Item>();
-            if (activity == null)
-                return (content, dialogs);
-            AddView(activity, activity.ContentView, content);
-            foreach (var d in activity.Dialogs.Reverse())
-                AddDialog(d, dialogs);
-            return (content, dialogs);
+            long now = OS.SystemClock.UptimeMillis();
+            a?.DispatchKeyEvent(new KeyEvent(now, now, KeyEventActions.Down, code, 0));
+            a?.DispatchKeyEvent(new KeyEvent(now, now, KeyEventActions.Up, code, 0));
         }
 
         static List<string> Lines()
@@ -160,38 +122,36 @@ namespace Android.Host
             return content.Concat(dialogs).Select(i => i.Line).Where(l => l != null).ToList();
         }
 
-        static void AddDialog(Dialog d, List<Item> items)
+        static (List<Item> content, List<Item> dialogs) Screenful()
         {
-            var a = d.Alert;
-            string title = a?.Title ?? d.Title;
-            items.Add(new Item { Line = string.IsNullOrEmpty(title) ? "-- dialog --" : "-- dialog: " + title + " --" });
-            if (!string.IsNullOrEmpty(a?.Message))
-                items.AddRange(a.Message.Split('\n').Select(l => new Item { Line = l }));
-            var view = a?.View ?? d.Content;
-            if (view != null)
-                AddView(d.OwnerActivity, view, items);
+            var a = HostEnvironment.TopActivity;
+            var content = new List<Item> { new Item("== " + (a?.GetType().Name ?? "(no activity)") + " ==") };
+            var dialogs = new List<Item>();
             if (a == null)
-                return;
-            var buttons = new List<string>();
-            for (int i = 0; i < 3; i++)
+                return (content, dialogs);
+            AddView(a, a.ContentView, content);
+            List<Dialog> shown;
+            lock (Dialog.Lock)
+                shown = Enumerable.Reverse(a.Dialogs).ToList();
+            foreach (var d in shown)
             {
-                if (a.ButtonText[i] == null)
-                    continue;
-                int which = -i - 1;
-                buttons.Add("[" + a.ButtonText[i] + "]");
-                items.Add(new Item { Label = a.ButtonText[i], Click = () => d.PerformClick(which) });
+                dialogs.Add(new Item(string.IsNullOrEmpty(d.Title) ? "-- dialog --" : "-- dialog: " + d.Title + " --"));
+                AddLines(d.Message, dialogs);
+                var buttons = Enumerable.Range(0, 3).Where(i => d.ButtonText[i] != null).ToList();
+                dialogs.AddRange(buttons.Select(i => new Item(null, d.ButtonText[i], () => d.PerformClick(i))));
+                if (buttons.Count > 0)
+                    dialogs.Add(new Item(string.Join(" ", buttons.Select(i => "[" + d.ButtonText[i] + "]"))));
             }
-            if (buttons.Count > 0)
-                items.Add(new Item { Line = string.Join(" ", buttons) });
+            return (content, dialogs);
         }
 
         static void AddLines(string text, List<Item> items)
         {
             if (!string.IsNullOrEmpty(text))
-                items.AddRange(text.Split('\n').Select(l => new Item { Line = l }));
+                items.AddRange(text.Split('\n').Select(l => new Item(l)));
         }
 
-        static void AddView(Activity activity, View v, List<Item> items)
+        static void AddView(Activity a, View v, List<Item> items)
         {
             if (v == null || v.Visibility != ViewStates.Visible)
                 return;
@@ -199,46 +159,31 @@ namespace Android.Host
             {
                 case EditText e:
                     string shown = e.Text.Length > 0
-                        ? ((e.InputType & Android.Text.InputTypes.TextVariationPassword) != 0 ? new string('*', e.Text.Length) : e.Text)
+                        ? ((e.InputType & Text.InputTypes.TextVariationPassword) != 0 ? new string('*', e.Text.Length) : e.Text)
                         : string.IsNullOrEmpty(e.Hint) ? "" : "(" + e.Hint + ")";
-                    items.Add(new Item { Line = "[_" + shown + "_]", Edit = e.Enabled ? e : null });
+                    items.Add(new Item("[_" + shown + "_]", Edit: e));
                     return;
                 case Button b:
                     if (b.Text.Length > 0)
-                        items.Add(new Item { Line = "[" + b.Text + "]", Label = b.Text, Click = Clicker(b) });
+                        items.Add(new Item("[" + b.Text + "]", b.Text, () => b.PerformClick()));
                     return;
                 case TextView t:
                     AddLines(t.Text, items);
                     if (t.Text.Length > 0 && t.HasOnClickListeners)
-                        items.Add(new Item { Label = t.Text, Click = Clicker(t) });
+                        items.Add(new Item(null, t.Text, () => t.PerformClick()));
                     return;
                 case Toolbar tb:
                     AddLines(tb.Title, items);
-                    AddLines(tb.Subtitle, items);
-                    var menu = ((Android.Views.Menu)tb.Menu).Items.Where(m => m.IsVisible && !string.IsNullOrEmpty(m.Title)).ToList();
+                    var menu = ((Menu)tb.Menu).Items.Where(m => m.IsVisible && !string.IsNullOrEmpty(m.Title)).ToList();
                     if (menu.Count > 0)
-                        items.Add(new Item { Line = string.Join(" ", menu.Select(m => "[" + m.Title + "]")) });
-                    foreach (var m in menu)
-                        items.Add(new Item { Label = m.Title, Click = () => activity?.OnOptionsItemSelected(m) });
+                        items.Add(new Item(string.Join(" ", menu.Select(m => "[" + m.Title + "]"))));
+                    items.AddRange(menu.Select(m => new Item(null, m.Title, () => a.OnOptionsItemSelected(m))));
                     break;
             }
             if (v is ViewGroup g)
                 for (int i = 0; i < g.ChildCount; i++)
-                {
-                    var child = g.GetChildAt(i);
-                    if (g is DrawerLayout dl && DrawerLayout.IsDrawerView(child) && !dl.IsDrawerOpen(child))
-                        continue;
-                    AddView(activity, child, items);
-                }
-        }
-
-        static System.Action Clicker(View v)
-        {
-            return () =>
-            {
-                if (v.Enabled)
-                    v.PerformClick();
-            };
+                    if (!(g.GetChildAt(i).LayoutParameters is DrawerLayout.LayoutParams lp && (lp.Gravity & 7) != 0))
+                        AddView(a, g.GetChildAt(i), items);
         }
     }
 }

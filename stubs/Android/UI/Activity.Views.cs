@@ -1,4 +1,4 @@
-// Stand-in for the views half of Android.App.Activity (content view, window, dialogs, keys, menu); the lifecycle half is A1's Core file.
+// Stand-in for the views half of Android.App.Activity (content view, window, dialogs, keys, menu); the lifecycle half is Core/App.cs.
 using System.Collections.Generic;
 using Android.Content.Res;
 using Android.Views;
@@ -7,86 +7,24 @@ namespace Android.App
 {
     public partial class Activity
     {
-        static readonly IWindowManager windowManager = new WindowManagerImpl();
-        readonly List<Dialog> dialogs = new List<Dialog>();
-        View contentView;
-        Window window;
+        internal readonly List<Dialog> Dialogs = new List<Dialog>();
 
-        public Window Window => window ?? (window = new Window(this));
-
-        public IWindowManager WindowManager => windowManager;
-
+        public Window Window { get; } = new Window();
+        public IWindowManager WindowManager { get; } = new Display();
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
+        internal View ContentView { get; private set; }
 
-        internal View ContentView => contentView;
+        public void SetContentView(int layoutResID) => ContentView = LayoutInflater.Inflate(layoutResID, null);
 
-        internal IReadOnlyList<Dialog> Dialogs
-        {
-            get
-            {
-                lock (dialogs)
-                    return dialogs.ToArray();
-            }
-        }
+        public void SetContentView(View view) => ContentView = view;
 
-        internal void AddDialog(Dialog d)
-        {
-            lock (dialogs)
-                if (!dialogs.Contains(d))
-                    dialogs.Add(d);
-        }
-
-        internal void RemoveDialog(Dialog d)
-        {
-            lock (dialogs)
-                dialogs.Remove(d);
-        }
-
-        public virtual void SetContentView(int layoutResID)
-        {
-            SetContentView(LayoutInflater.Inflate(layoutResID, null));
-        }
-
-        public virtual void SetContentView(View view)
-        {
-            var decor = (ViewGroup)Window.DecorView;
-            decor.RemoveAllViews();
-            contentView = view;
-            if (view != null)
-                decor.AddView(view, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
-        }
-
-        public virtual void SetContentView(View view, ViewGroup.LayoutParams @params)
-        {
-            SetContentView(view);
-            if (view != null && @params != null)
-                view.LayoutParameters = @params;
-        }
-
-        public View FindViewById(int id) => contentView?.FindViewById(id);
-
-        public T FindViewById<T>(int id) where T : View
-        {
-            return (T)FindViewById(id);
-        }
+        public T FindViewById<T>(int id) where T : View => (T)ContentView?.FindViewById(id);
 
         public virtual bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.Action == KeyEventActions.Down)
-                return OnKeyDown(e.KeyCode, e);
-            if (e.Action == KeyEventActions.Up)
-                return OnKeyUp(e.KeyCode, e);
-            return false;
-        }
-
-        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => keyCode == Keycode.Back;
-
-        public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e)
-        {
-            if (keyCode != Keycode.Back || e.IsCanceled)
-                return false;
-            OnBackPressed();
-            return true;
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Up && !e.IsCanceled)
+                OnBackPressed();
+            return e.KeyCode == Keycode.Back;
         }
 
         public virtual bool DispatchTouchEvent(MotionEvent ev) => false;

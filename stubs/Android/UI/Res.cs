@@ -1,8 +1,7 @@
-// Stand-in for Android.Content.Res (Resources, Configuration, ColorStateList) and Android.Resource of Mono.Android.
+// Stand-in for Android.Content.Res (Resources, Configuration, ColorStateList, assets), Android.Resource and the resources half of Android.Content.Context of Mono.Android.
 using System;
 using System.IO;
-using Android.Graphics;
-using Android.Graphics.Drawables;
+using Android.Content.Res;
 using Android.Util;
 
 namespace Android
@@ -19,13 +18,28 @@ namespace Android
         {
             public const int AppIconSize = 17104896;
         }
+    }
+}
 
+namespace Android.Content
+{
+    public abstract partial class Context
+    {
+        public Resources Resources => Resources.System;
+        public AssetManager Assets => Resources.Assets;
+        public Resources.Theme Theme { get; } = new Resources.Theme();
+
+        public void SetTheme(int resid)
+        {
+        }
+
+        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
     }
 }
 
 namespace Android.Content.Res
 {
-    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2, Square = 3 }
+    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
 
     public class Configuration : Java.Lang.Object
     {
@@ -42,49 +56,31 @@ namespace Android.Content.Res
         public Orientation Orientation { get; set; } = Orientation.Portrait;
         public Java.Util.Locale Locale { get; set; }
 
-        public void SetLocale(Java.Util.Locale locale)
-        {
-            Locale = locale;
-        }
+        public void SetLocale(Java.Util.Locale locale) => Locale = locale;
     }
 
     public class ColorStateList : Java.Lang.Object
     {
-        ColorStateList(int color)
-        {
-            DefaultColor = color;
-        }
+        public int DefaultColor { get; private set; }
 
-        public int DefaultColor { get; }
-
-        public static ColorStateList ValueOf(Color color) => new ColorStateList(color);
+        public static ColorStateList ValueOf(Graphics.Color color) => new ColorStateList { DefaultColor = color };
     }
 
     public class AssetManager : Java.Lang.Object
     {
-        public Stream Open(string fileName) => File.OpenRead(System.IO.Path.Combine(Android.Host.HostEnvironment.BaseDir, "Assets", fileName));
+        static string Dir(string path) => Path.Combine(Host.HostEnvironment.BaseDir, "Assets", path);
 
-        public string[] List(string path)
-        {
-            var dir = System.IO.Path.Combine(Android.Host.HostEnvironment.BaseDir, "Assets", path);
-            if (!Directory.Exists(dir))
-                return new string[0];
-            return Array.ConvertAll(Directory.GetFileSystemEntries(dir), System.IO.Path.GetFileName);
-        }
+        public Stream Open(string fileName) => File.OpenRead(Dir(fileName));
+
+        public string[] List(string path) => Directory.Exists(Dir(path)) ? Array.ConvertAll(Directory.GetFileSystemEntries(Dir(path)), Path.GetFileName) : new string[0];
     }
 
     public class Resources : Java.Lang.Object
     {
-        // one set of resources and one screen for the whole process: 720x1280 px at 320 dpi, portrait until rotated
         public static Resources System { get; } = new Resources();
-        readonly DisplayMetrics metrics = new DisplayMetrics { Density = 2f, ScaledDensity = 2f, DensityDpi = DisplayMetricsDensity.Xhigh, Xdpi = 320f, Ydpi = 320f };
-
-        Resources()
-        {
-        }
+        readonly DisplayMetrics metrics = new DisplayMetrics { Density = 2f, DensityDpi = DisplayMetricsDensity.Xhigh, Xdpi = 320f, Ydpi = 320f };
 
         public Configuration Configuration { get; } = new Configuration();
-
         public AssetManager Assets { get; } = new AssetManager();
 
         public DisplayMetrics DisplayMetrics
@@ -100,18 +96,11 @@ namespace Android.Content.Res
 
         public void UpdateConfiguration(Configuration config, DisplayMetrics metrics)
         {
-            if (config != null && config != Configuration)
-            {
-                Configuration.Orientation = config.Orientation;
-                Configuration.Locale = config.Locale;
-            }
+            if (config != Configuration)
+                (Configuration.Orientation, Configuration.Locale) = (config.Orientation, config.Locale);
         }
 
-        public string GetString(int id) => LayoutLoader.GetString(id);
-
-        public string GetString(int id, params Java.Lang.Object[] formatArgs) => LayoutLoader.JavaFormat(LayoutLoader.GetString(id), formatArgs);
-
-        public Drawable GetDrawable(int id) => new BitmapDrawable(this, BitmapFactory.DecodeResource(this, id));
+        public string GetString(int id, params Java.Lang.Object[] formatArgs) => LayoutLoader.GetString(id, formatArgs);
 
         public int GetDimensionPixelSize(int id) => 96;
 
@@ -124,18 +113,7 @@ namespace Android.Content.Res
 
         public class Theme : Java.Lang.Object
         {
-            internal Theme()
-            {
-            }
-
-            internal int ResId { get; set; }
-
             public bool ResolveAttribute(int resid, TypedValue outValue, bool resolveRefs) => false;
-
-            public void ApplyStyle(int resId, bool force)
-            {
-                ResId = resId;
-            }
         }
     }
 }

@@ -1,38 +1,55 @@
-// Stand-in for Android.Views of Mono.Android: View, ViewGroup, LayoutInflater, Window, display; views are plain objects.
+// Stand-in for Android.Views (View, ViewGroup, LayoutInflater, Window, display, menus) and Android.Views.Animations of Mono.Android: views are plain objects, no drawing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
-using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Util;
-using Android.Views.Animations;
+using Java.Lang;
+
+namespace Android.Views.Animations
+{
+    public enum RepeatMode { Restart = 1, Reverse = 2 }
+
+    public class LinearInterpolator : Java.Lang.Object
+    {
+    }
+
+    public class Animation : Java.Lang.Object
+    {
+        public long Duration { get; set; }
+        public Java.Lang.Object Interpolator { get; set; }
+        public int RepeatCount { get; set; }
+        public RepeatMode RepeatMode { get; set; }
+    }
+
+    public class AlphaAnimation : Animation
+    {
+        public AlphaAnimation(float fromAlpha, float toAlpha)
+        {
+        }
+    }
+}
 
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum GravityFlags
-    {
-        NoGravity = 0, CenterHorizontal = 1, Left = 3, Right = 5, FillHorizontal = 7, CenterVertical = 16, Center = 17,
-        Top = 48, Bottom = 80, FillVertical = 112, Fill = 119, Start = 8388611, End = 8388613
-    }
+    public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Center = 17, Top = 48, Bottom = 80, Start = 8388611, End = 8388613 }
 
-    public interface IViewParent
-    {
-        IViewParent Parent { get; }
-    }
+    [Flags]
+    public enum SoftInput { StateAlwaysHidden = 3, AdjustPan = 32 }
+
+    [Flags]
+    public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024 }
+
+    [Flags]
+    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2 }
 
     public class View : Java.Lang.Object
     {
-        public interface IOnClickListener
-        {
-            void OnClick(View v);
-        }
-
-        public const int NoId = -1;
-        static WeakReference<View> focused;
-        IOnClickListener clickListener;
+        static View focused;
 
         public View(Context context)
         {
@@ -40,113 +57,49 @@ namespace Android.Views
         }
 
         public Context Context { get; }
-        public virtual int Id { get; set; } = NoId;
-        public virtual ViewStates Visibility { get; set; }
+        public int Id { get; set; } = -1;
+        public ViewStates Visibility { get; set; }
         public string ContentDescription { get; set; }
-        public IViewParent Parent { get; internal set; }
+        public ViewGroup Parent { get; internal set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public Java.Lang.Object Tag { get; set; }
-        public virtual bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; }
-        public bool Focusable { get; set; }
-        public bool FocusableInTouchMode { get; set; }
-        public Drawable Background { get; set; }
-        public Animation Animation { get; private set; }
+        public View RootView => Parent?.RootView ?? this;
+        public bool HasOnClickListeners => Click != null;
+        public bool IsFocused => focused == this;
 
         public event EventHandler Click;
 
-        public View RootView
+        public bool PerformClick()
         {
-            get
-            {
-                View v = this;
-                while (v.Parent is View p)
-                    v = p;
-                return v;
-            }
-        }
-
-        public bool HasOnClickListeners => Click != null || clickListener != null;
-
-        public void SetOnClickListener(IOnClickListener l)
-        {
-            clickListener = l;
-            Clickable = true;
-        }
-
-        public virtual bool PerformClick()
-        {
-            if (!HasOnClickListeners)
-                return false;
-            clickListener?.OnClick(this);
             Click?.Invoke(this, EventArgs.Empty);
-            return true;
+            return Click != null;
         }
 
-        public virtual View FindViewById(int id) => id == Id && id != NoId ? this : null;
+        public virtual View FindViewById(int id) => id == Id && id != -1 ? this : null;
 
-        public T FindViewById<T>(int id) where T : View
-        {
-            return (T)FindViewById(id);
-        }
-
-        internal static View Find(View v, Predicate<View> match)
-        {
-            if (match(v))
-                return v;
-            if (v is ViewGroup g)
-                for (int i = 0; i < g.ChildCount; i++)
-                {
-                    var r = Find(g.GetChildAt(i), match);
-                    if (r != null)
-                        return r;
-                }
-            return null;
-        }
-
-        public bool IsFocused => focused != null && focused.TryGetTarget(out var f) && f == this;
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public bool RequestFocus()
         {
-            focused = new WeakReference<View>(this);
+            focused = this;
             return true;
-        }
-
-        public void SetBackgroundColor(Color color)
-        {
-            Background = new ColorDrawable(color);
-        }
-
-        public void SetBackgroundResource(int resId)
-        {
-            Background = new BitmapDrawable(Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888));
-        }
-
-        public void SetPadding(int left, int top, int right, int bottom)
-        {
         }
 
         public void SetFitsSystemWindows(bool fit)
         {
         }
 
-        public void StartAnimation(Animation animation)
+        public void StartAnimation(Animations.Animation animation)
         {
-            Animation = animation;
         }
 
         public void Invalidate()
         {
         }
 
-        public bool Post(Action action) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
-
-        public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(action, delayMillis);
-
         public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
     }
 
-    public class ViewGroup : View, IViewParent
+    public class ViewGroup : View
     {
         readonly List<View> children = new List<View>();
 
@@ -154,58 +107,40 @@ namespace Android.Views
         {
         }
 
-        IViewParent IViewParent.Parent => Parent;
-
         public int ChildCount => children.Count;
 
-        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
+        public View GetChildAt(int index) => children.ElementAtOrDefault(index);
 
-        public void AddView(View child)
-        {
-            AddView(child, -1, child.LayoutParameters);
-        }
+        public void AddView(View child) => AddView(child, -1, child.LayoutParameters);
 
-        public void AddView(View child, LayoutParams @params)
-        {
-            AddView(child, -1, @params);
-        }
+        public void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);
 
-        public virtual void AddView(View child, int index, LayoutParams @params)
+        public void AddView(View child, int index, LayoutParams @params)
         {
-            if (child == null)
-                throw new ArgumentNullException(nameof(child));
             if (child.Parent != null)
                 throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
-            if (@params != null)
-                child.LayoutParameters = @params;
-            else if (child.LayoutParameters == null)
-                child.LayoutParameters = new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+            child.LayoutParameters = @params ?? child.LayoutParameters ?? new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
             child.Parent = this;
-            if (index < 0 || index > children.Count)
-                children.Add(child);
-            else
-                children.Insert(index, child);
+            children.Insert(index < 0 ? children.Count : index, child);
         }
 
-        public virtual void RemoveView(View view)
+        public void RemoveView(View view)
         {
-            if (view != null && children.Remove(view))
+            if (children.Remove(view))
                 view.Parent = null;
         }
 
-        public virtual void RemoveAllViews()
+        public void RemoveAllViews()
         {
-            foreach (var c in children)
-                c.Parent = null;
+            children.ForEach(c => c.Parent = null);
             children.Clear();
         }
 
-        public override View FindViewById(int id) => id == NoId ? null : Find(this, v => v.Id == id);
+        public override View FindViewById(int id) => base.FindViewById(id) ?? children.Select(c => c.FindViewById(id)).FirstOrDefault(v => v != null);
 
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
@@ -217,64 +152,15 @@ namespace Android.Views
             public int Width { get; set; }
             public int Height { get; set; }
         }
-
-        public class MarginLayoutParams : LayoutParams
-        {
-            public MarginLayoutParams(int width, int height) : base(width, height)
-            {
-            }
-
-            public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-
-            public void SetMargins(int left, int top, int right, int bottom)
-            {
-                LeftMargin = left;
-                TopMargin = top;
-                RightMargin = right;
-                BottomMargin = bottom;
-            }
-        }
-    }
-
-    [Flags]
-    public enum SoftInput
-    {
-        StateUnspecified = 0, StateUnchanged = 1, StateHidden = 2, StateAlwaysHidden = 3, StateVisible = 4, StateAlwaysVisible = 5,
-        AdjustUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48
-    }
-
-    [Flags]
-    public enum WindowManagerFlags
-    {
-        KeepScreenOn = 128, Fullscreen = 1024, ShowWhenLocked = 524288, TurnScreenOn = 2097152, DismissKeyguard = 4194304,
-        TranslucentStatus = 67108864, DrawsSystemBarBackgrounds = unchecked((int)0x80000000)
     }
 
     public class Window : Java.Lang.Object
     {
-        readonly Android.App.Activity activity;
-        View decor;
-
-        internal Window(Android.App.Activity activity)
-        {
-            this.activity = activity;
-        }
-
-        internal WindowManagerFlags Flags { get; private set; }
-        public View DecorView => decor ?? (decor = new Android.Widget.FrameLayout(activity));
-
         public void SetSoftInputMode(SoftInput mode)
         {
         }
 
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-
-        public void SetStatusBarColor(Color color)
+        public void AddFlags(WindowManagerFlags flags)
         {
         }
     }
@@ -284,40 +170,85 @@ namespace Android.Views
         Display DefaultDisplay { get; }
     }
 
-    internal class WindowManagerImpl : Java.Lang.Object, IWindowManager
+    public class Display : Java.Lang.Object, IWindowManager
     {
-        public Display DefaultDisplay { get; } = new Display();
-    }
+        public Display DefaultDisplay => this;
 
-    public class Display : Java.Lang.Object
-    {
-        internal Display()
-        {
-        }
-
-        public void GetMetrics(DisplayMetrics outMetrics) => outMetrics.SetTo(Android.Content.Res.Resources.System.DisplayMetrics);
+        public void GetMetrics(DisplayMetrics outMetrics) => outMetrics.SetTo(Content.Res.Resources.System.DisplayMetrics);
     }
 
     public class LayoutInflater : Java.Lang.Object
     {
+        readonly Context context;
+
         LayoutInflater(Context context)
         {
-            Context = context;
+            this.context = context;
         }
-
-        public Context Context { get; }
 
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
-        public View Inflate(int resource, ViewGroup root, bool attachToRoot) => Android.Content.Res.LayoutLoader.Inflate(Context, resource, root, attachToRoot);
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot) => Content.Res.LayoutLoader.Inflate(context, resource, root, attachToRoot);
     }
-
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
 
     public class MotionEvent : Java.Lang.Object
     {
-        public MotionEventActions Action { get; }
+    }
+
+    public interface IMenu
+    {
+        int Size();
+        IMenuItem GetItem(int index);
+        IMenuItem Add(int groupId, int itemId, int order, ICharSequence title);
+    }
+
+    public interface IMenuItem
+    {
+        int GroupId { get; }
+        int ItemId { get; }
+        int Order { get; }
+        ICharSequence TitleFormatted { get; }
+        Drawable Icon { get; }
+        bool IsVisible { get; }
+        bool HasSubMenu { get; }
+        IMenuItem SetIcon(Drawable icon);
+        IMenuItem SetVisible(bool visible);
+        void SetShowAsAction(ShowAsAction actionEnum);
+    }
+
+    internal class Menu : Java.Lang.Object, IMenu
+    {
+        internal readonly List<MenuItem> Items = new List<MenuItem>();
+
+        public int Size() => Items.Count;
+
+        public IMenuItem GetItem(int index) => Items[index];
+
+        public IMenuItem Add(int groupId, int itemId, int order, ICharSequence title)
+        {
+            var item = new MenuItem { GroupId = groupId, ItemId = itemId, Order = order, Title = title?.ToString() };
+            Items.Insert(Items.FindLastIndex(i => i.Order <= order) + 1, item);
+            return item;
+        }
+    }
+
+    internal class MenuItem : Java.Lang.Object, IMenuItem
+    {
+        internal string Title;
+        public int GroupId { get; set; }
+        public int ItemId { get; set; }
+        public int Order { get; set; }
+        public ICharSequence TitleFormatted => Title == null ? null : new Java.Lang.String(Title);
+        public Drawable Icon { get; private set; }
+        public bool IsVisible { get; private set; } = true;
+        public bool HasSubMenu => false;
+        public IMenuItem SetIcon(Drawable icon) { Icon = icon; return this; }
+        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
+
+        public void SetShowAsAction(ShowAsAction actionEnum)
+        {
+        }
     }
 }
