@@ -85,7 +85,13 @@ namespace Alnotor.Infrastructure
                 var plugins = descriptions.Where(d => !string.IsNullOrEmpty(d.PackageName) && d.PackageName != context.PackageName)
                     .Where(d => d.Version > InstalledVersion(context, d.PackageName)).ToArray();
                 if (plugins.Length > 0)
-                    PluginsUpdateAvailable?.Invoke(plugins, EventArgs.Empty);
+                    ThreadPool.QueueUserWorkItem(o =>
+                    {
+                        // the main activity listens for plugin updates only while it is in front
+                        for (int i = 0; i < 1200 && PluginsUpdateAvailable == null; i++)
+                            Thread.Sleep(500);
+                        PluginsUpdateAvailable?.Invoke(plugins, EventArgs.Empty);
+                    });
             }
             catch (Exception ex)
             {

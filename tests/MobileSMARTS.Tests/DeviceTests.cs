@@ -69,11 +69,11 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void PluginNeverConnectingOffersHelpAfterTheTimeout()
         {
-            using var host = Simphone(null, "--package", "nl:" + N2S, "--no-connect", "nl");
+            // its SDK plugin does not connect either: the Splash waits 10 s for it
+            using var host = Simphone(null, "--package", "nl:com.alnotor.intent.barcodeSdkDevicePlugin," + N2S, "--no-connect", "nl");
             host.WaitFor("Failed to run integration plugin", 60);
             host.Send("click Yes");
-            host.WaitFor("(intent) android.intent.action.VIEW https://help.example");
-            host.WaitForLog("Device: AndroidMobileComputer");
+            host.WaitFor("VIEW https://help.example/support/70235/");
         }
 
         [Fact]

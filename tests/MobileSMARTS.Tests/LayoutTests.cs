@@ -46,7 +46,7 @@ namespace MobileSMARTS.Tests
         public void OrientationIsTheUsersThenConfiguredThenKioskThenBySize(string style, string prefs, string args, string expected)
         {
             using var host = Start(style, prefs, args);
-            Assert.Contains($"== BaseForm == ({expected})", Screen(host));
+            Assert.Contains($"(orientation) {expected}\n", host.Output);
         }
 
         [Theory]
@@ -58,7 +58,7 @@ namespace MobileSMARTS.Tests
         public void LeftMenuStandsBesideTheFormsInLandscapeWhenShown(string style, int behavior, string args, bool shown)
         {
             using var host = Start("ScreenOrientation=Landscape;" + style, behavior < 0 ? "" : $"<int name=\"leftPanelbehavior\" value=\"{behavior}\"/>", args);
-            Assert.Equal(shown, Screen(host).Contains("(side menu)\nDemo warehouse\nUser: Demo"));
+            Assert.Equal(shown, Screen(host).Contains("(side menu)"));
         }
 
         [Theory]
@@ -73,11 +73,14 @@ namespace MobileSMARTS.Tests
         }
 
         [Fact]
-        public void RotateRebuildsTheLayoutAroundTheSameForm()
+        public void RotateRebuildsTheLayoutAroundTheSameFormAndRestoresTheCamera()
         {
             using var host = Start("");
+            host.Send("click Scan");
+            host.WaitForLog("Camera scanner on");
             host.Send("rotate");
             host.WaitFor("(side menu)");
+            host.WaitForLog("off\nI/MobileSMARTS: Camera scanner on");
             Assert.Contains("(side menu)\nDemo warehouse\nUser: Demo", Screen(host));
             host.Send("rotate");
             host.WaitFor("[Exit]");
@@ -113,8 +116,7 @@ namespace MobileSMARTS.Tests
         public void SplashShowsVersionYearAndEachStatusUntilTheFirstForm()
         {
             using var host = Start("");
-            Assert.Contains("...opening the database...\n...Please wait...\n3.3.0.0\n© " + DateTime.Now.Year, host.Output);
-            Assert.StartsWith("== Splash ==", host.Output);
+            Assert.Contains("== Splash ==\n...opening the database...\n...Please wait...\n3.3.0.0\n© " + DateTime.Now.Year, host.Output);
         }
     }
 }

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MobileSMARTS.Tests
 {
-    // Issue 3: permissions, the iScanPro check and the crash-log offer before the Splash.
+    // Issue 3: what BaseForm's start does before the Splash.
     public class StartupPermissionTests
     {
         const string Storage = "android.permission.WRITE_EXTERNAL_STORAGE";
@@ -25,7 +25,7 @@ namespace MobileSMARTS.Tests
             host.WaitFor("(intent) android.settings.APPLICATION_DETAILS_SETTINGS package:com.alnotor.android.MobileSMARTS.v3");
             host.Dispose();
             using var again = Click(host.Start(), "No", "OK", "Deny", "CANCEL", "OK", "Deny", "CANCEL");
-            again.WaitFor("necessary to obtain permission to write files. The program is being closed.");
+            again.WaitFor("permission to write files. The program is being closed.");
             again.Send("click OK");
             Assert.True(again.WaitForExit());
         }
@@ -46,7 +46,7 @@ namespace MobileSMARTS.Tests
             File.WriteAllText(Path.Combine(assets, "Config.xml"), "<Config><NeedDeviceId>true</NeedDeviceId></Config>");
             using var host = HostProcess.Run("--sdk", "28", "--assets", assets);
             Click(host, "OK", "Allow").WaitFor("permission to access the device status");
-            Click(host, "OK", "Deny", "CONTINUE").WaitFor("== Splash ==");
+            Click(host, "OK", "Deny", "CONTINUE").WaitFor("Select application");
         }
 
         [Fact]
@@ -55,7 +55,7 @@ namespace MobileSMARTS.Tests
             using var host = HostProcess.Run("--model", "idata i3", "--package", "com.idata.iscanv2", "--grant", Storage);
             host.WaitFor("Start of IScanPro needed.");
             Click(host, "OK").WaitFor("(intent) android.intent.action.MAIN package=com.idata.iscanv2");
-            host.WaitFor("== Splash ==");
+            host.WaitFor("[Exit]");
         }
 
         [Fact]

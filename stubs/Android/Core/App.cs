@@ -19,7 +19,19 @@ namespace Android.App
         public Intent Intent { get; set; }
         public Application Application => HostEnvironment.Application;
         public bool IsFinishing { get; internal set; }
-        public virtual ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+        ScreenOrientation requestedOrientation = ScreenOrientation.Unspecified;
+
+        // the display turns when an activity asks for another orientation
+        public virtual ScreenOrientation RequestedOrientation
+        {
+            get => requestedOrientation;
+            set
+            {
+                if (value != requestedOrientation)
+                    HostEnvironment.Output("(orientation) " + value);
+                requestedOrientation = value;
+            }
+        }
         public Android.Media.Stream VolumeControlStream { get; set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState)

@@ -138,7 +138,7 @@ namespace Android.Content
         public override string ToString()
         {
             var parts = new List<string> { Action ?? "(no action)", Data?.ToString(), Type == null ? null : "type=" + Type,
-                Component != null ? "component=" + Component.FlattenToString() : Package == null ? null : "package=" + Package };
+                Component != null ? "component=" + Component.FlattenToString() : Package == null ? null : "package=" + Package, Flags == 0 ? null : "flags=" + Flags };
             parts.AddRange(Extras?.Values.Select(p => p.Key + "=" + p.Value) ?? Enumerable.Empty<string>());
             return string.Join(" ", parts.Where(s => s != null));
         }

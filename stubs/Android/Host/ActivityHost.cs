@@ -64,6 +64,9 @@ namespace Android.Host
                 HostEnvironment.RunOnMain(() => Launch(type, copy));
         }
 
+        // the saved state the first activity is re-created from (--state), as after a process kill
+        internal static Bundle LaunchState;
+
         static void Launch(Type type, Intent intent)
         {
             var top = Top;
@@ -72,7 +75,9 @@ namespace Android.Host
             activity.Intent = intent;
             lock (stack)
                 stack.Add(activity);
-            if (activity.Create(null) && activity == Top)
+            var state = LaunchState;
+            LaunchState = null;
+            if (activity.Create(state) && activity == Top)
                 activity.Resume();
             top?.Stop();
         }
@@ -253,6 +258,8 @@ namespace Android.Host
                 return false;
             lock (bindings)
                 bindings.Add((conn, type, copy));
+            if (type == null && HostEnvironment.NoConnect.Contains(name.PackageName))
+                return true;
             HostEnvironment.RunOnMain(() => conn.OnServiceConnected(name, type == null ? new Android.OS.Binder() : Running(type).OnBind(copy)));
             return true;
         }

@@ -15,6 +15,7 @@ namespace Android.Host
 
         public static Assembly AppAssembly { get; internal set; }
         public static string BaseDir => AppContext.BaseDirectory;
+        public static string AssetsDir { get; internal set; } = System.IO.Path.Combine(BaseDir, "Assets");
         public static string PackageName { get; internal set; } = "com.example.app";
         public static string VersionName { get; internal set; } = "1.0";
         public static List<string> RequestedPermissions { get; internal set; } = new List<string>();
@@ -23,6 +24,7 @@ namespace Android.Host
         public static string DataDir { get; internal set; } = System.IO.Path.GetFullPath("data");
         public static Dictionary<string, string> SystemProperties { get; } = new Dictionary<string, string>();
         public static Dictionary<string, List<string>> InstalledPackages { get; } = new Dictionary<string, List<string>>();
+        public static HashSet<string> NoConnect { get; } = new HashSet<string>();
         public static Activity TopActivity => ActivityHost.Top;
         public static void RunOnMain(Action action, long delayMillis = 0) => Looper.MainLooper.Enqueue(action, delayMillis);
 
@@ -60,8 +62,13 @@ namespace Android.Host
                 granted.Add(permission);
         }
 
+        static int exiting;
+
         public static void Exit(int code)
         {
+            // as Java's Runtime.exit: a second call while the process exits blocks
+            if (System.Threading.Interlocked.Exchange(ref exiting, 1) == 1)
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             lock (AlarmManager.Pending)
                 foreach (var p in AlarmManager.Pending)
                     Output("(alarm) " + p.Intent);

@@ -25,8 +25,8 @@ namespace Android.Host
             catch (ArgumentException e)
             {
                 Console.Error.WriteLine(e.Message);
-                Console.Error.WriteLine("options: --manufacturer M --model M --display D --sdk N --storage DIR --data DIR --grant PERM,... "
-                    + "--package NAME[:action,...] --action A --uri U --extra k=v --sysprop k=v");
+                Console.Error.WriteLine("options: --manufacturer M --model M --display D --sdk N --storage DIR --data DIR --assets DIR --grant PERM,... "
+                    + "--package NAME[:action,...] --no-connect NAME --action A --uri U --extra k=v --state k=v --sysprop k=v");
                 return 2;
             }
             HostEnvironment.AppAssembly = launcherActivity.Assembly;
@@ -76,14 +76,17 @@ namespace Android.Host
                 ["--sdk"] = () => Build.VERSION.SdkInt = int.TryParse(value, out int sdk) ? (BuildVersionCodes)sdk : throw new ArgumentException("--sdk needs a number"),
                 ["--storage"] = () => HostEnvironment.StorageDir = Path.GetFullPath(value),
                 ["--data"] = () => HostEnvironment.DataDir = Path.GetFullPath(value),
+                ["--assets"] = () => HostEnvironment.AssetsDir = Path.GetFullPath(value),
                 ["--grant"] = () => list.ForEach(HostEnvironment.Grant),
                 ["--package"] = () => HostEnvironment.InstalledPackages[value.Split(':')[0]] = list.Skip(1).ToList(),
+                ["--no-connect"] = () => HostEnvironment.NoConnect.Add(value),
                 ["--action"] = () => launch.Action = value,
                 ["--uri"] = () => launch.SetData(Android.Net.Uri.Parse(value)),
                 ["--extra"] = () => launch.PutExtra(kv[0], kv[1]),
+                ["--state"] = () => (ActivityHost.LaunchState ??= new Bundle()).PutString(kv[0], kv[1]),
                 ["--sysprop"] = () => HostEnvironment.SystemProperties[kv[0]] = kv[1]
             };
-            if ((name == "--extra" || name == "--sysprop") && (kv.Length < 2 || kv[0] == ""))
+            if ((name == "--extra" || name == "--state" || name == "--sysprop") && (kv.Length < 2 || kv[0] == ""))
                 throw new ArgumentException(name + " needs key=value");
             (options.GetValueOrDefault(name) ?? throw new ArgumentException("unknown option " + name))();
         }

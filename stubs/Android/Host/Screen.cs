@@ -32,17 +32,17 @@ namespace Android.Host
 
         public static void PrintIfChanged()
         {
-            string body = string.Join("\n", Lines());
-            var lines = new List<string>();
-            if (body != lastBody)
-                lines.Add(lastBody = body);
-            lock (toasts)
+            lock (toasts) // the main thread and a dialog's own looper thread may print at once
             {
+                string body = string.Join("\n", Lines());
+                var lines = new List<string>();
+                if (body != lastBody)
+                    lines.Add(lastBody = body);
                 lines.AddRange(toasts);
                 toasts.Clear();
+                if (lines.Count > 0)
+                    HostEnvironment.Output(string.Join("\n", lines));
             }
-            if (lines.Count > 0)
-                HostEnvironment.Output(string.Join("\n", lines));
         }
 
         public static bool Click(string text)
@@ -85,14 +85,15 @@ namespace Android.Host
 
         public static void Key(string name)
         {
-            string n = name.Trim().Replace("_", "");
+            bool canceled = name.EndsWith(" canceled");
+            string n = name.Replace(" canceled", "").Trim().Replace("_", "");
             if (n.StartsWith("KEYCODE", StringComparison.OrdinalIgnoreCase))
                 n = n.Substring(7);
             var a = HostEnvironment.TopActivity;
             if (n.Length == 1 && char.IsDigit(n[0]))
-                Press(a, Keycode.Num0 + (n[0] - '0'));
+                Press(a, Keycode.Num0 + (n[0] - '0'), canceled);
             else if (Enum.TryParse(n, true, out Keycode code))
-                Press(a, code);
+                Press(a, code, canceled);
             else
                 HostEnvironment.Output("no such key: " + name);
         }
@@ -109,11 +110,12 @@ namespace Android.Host
                 d.Cancel();
         }
 
-        static void Press(Activity a, Keycode code)
+        // a key held 150 ms
+        static void Press(Activity a, Keycode code, bool canceled = false)
         {
             long now = OS.SystemClock.UptimeMillis();
-            a?.DispatchKeyEvent(new KeyEvent(now, now, KeyEventActions.Down, code, 0));
-            a?.DispatchKeyEvent(new KeyEvent(now, now, KeyEventActions.Up, code, 0));
+            a?.DispatchKeyEvent(new KeyEvent(now, now, KeyEventActions.Down, code, 0) { IsCanceled = canceled });
+            a?.DispatchKeyEvent(new KeyEvent(now, now + 150, KeyEventActions.Up, code, 0) { IsCanceled = canceled });
         }
 
         static List<string> Lines()
@@ -167,11 +169,17 @@ namespace Android.Host
                     if (b.Text.Length > 0)
                         items.Add(new Item("[" + b.Text + "]", b.Text, () => b.PerformClick()));
                     return;
+                case ImageButton ib when !string.IsNullOrEmpty(ib.ContentDescription):
+                    items.Add(new Item("[" + ib.ContentDescription + "]", ib.ContentDescription, () => ib.PerformClick()));
+                    return;
                 case TextView t:
                     AddLines(t.Text, items);
                     if (t.Text.Length > 0 && t.HasOnClickListeners)
                         items.Add(new Item(null, t.Text, () => t.PerformClick()));
                     return;
+                case Google.Android.Material.Navigation.NavigationView:
+                    items.Add(new Item("(side menu)"));
+                    break;
                 case Toolbar tb:
                     AddLines(tb.Title, items);
                     var menu = ((Menu)tb.Menu).Items.Where(m => m.IsVisible && !string.IsNullOrEmpty(m.Title)).ToList();

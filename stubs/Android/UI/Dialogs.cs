@@ -39,12 +39,21 @@ namespace Android.App
             lock (Lock)
                 if (!owner.Dialogs.Contains(this))
                     owner.Dialogs.Add(this);
+            PrintOffMain();
         }
 
         public void Dismiss()
         {
             lock (Lock)
                 owner?.Dialogs.Remove(this);
+            PrintOffMain();
+        }
+
+        // a dialog of another looper thread (e.g. a wait dialog while the main one is busy) is drawn at once
+        static void PrintOffMain()
+        {
+            if (!OS.Looper.MainLooper.IsCurrentThread)
+                Host.Screen.PrintIfChanged();
         }
 
         public void Cancel() => Dismiss();

@@ -18,7 +18,7 @@ namespace Android.Graphics
         public static implicit operator int(Color c) => c.argb;
     }
 
-    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2 }
+    public enum TypefaceStyle { Normal = 0, Bold = 1 }
 
     public class Bitmap : Java.Lang.Object
     {

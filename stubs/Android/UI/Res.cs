@@ -39,7 +39,7 @@ namespace Android.Content
 
 namespace Android.Content.Res
 {
-    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
+    public enum Orientation { Portrait = 1, Landscape = 2 }
 
     public class Configuration : Java.Lang.Object
     {
@@ -68,7 +68,7 @@ namespace Android.Content.Res
 
     public class AssetManager : Java.Lang.Object
     {
-        static string Dir(string path) => Path.Combine(Host.HostEnvironment.BaseDir, "Assets", path);
+        static string Dir(string path) => Path.Combine(Host.HostEnvironment.AssetsDir, path);
 
         public Stream Open(string fileName) => File.OpenRead(Dir(fileName));
 

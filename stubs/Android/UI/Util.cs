@@ -1,9 +1,9 @@
 // Stand-in for Android.Util of Mono.Android: display metrics, TypedValue, logcat Log.
 namespace Android.Util
 {
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
+    public enum ComplexUnitType { Sp = 2 }
 
-    public enum DisplayMetricsDensity { Low = 120, Medium = 160, High = 240, Xhigh = 320 }
+    public enum DisplayMetricsDensity { Low = 120, Xhigh = 320 }
 
     public class DisplayMetrics : Java.Lang.Object
     {

@@ -9,7 +9,7 @@ using Java.Lang;
 
 namespace Android.Views.Animations
 {
-    public enum RepeatMode { Restart = 1, Reverse = 2 }
+    public enum RepeatMode { Reverse = 2 }
 
     public class LinearInterpolator : Java.Lang.Object
     {
@@ -35,17 +35,14 @@ namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-    [Flags]
-    public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Center = 17, Top = 48, Bottom = 80, Start = 8388611, End = 8388613 }
+    public enum GravityFlags { Start = 8388611 }
 
     [Flags]
     public enum SoftInput { StateAlwaysHidden = 3, AdjustPan = 32 }
 
-    [Flags]
-    public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024 }
+    public enum WindowManagerFlags { Fullscreen = 1024 }
 
-    [Flags]
-    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2 }
+    public enum ShowAsAction { Always = 2 }
 
     public class View : Java.Lang.Object
     {

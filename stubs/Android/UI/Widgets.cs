@@ -8,13 +8,13 @@ using Android.Views.InputMethods;
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { Unspecified = 0, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
+    public enum ImeAction { Done = 6 }
 }
 
 namespace Android.Text
 {
     [Flags]
-    public enum InputTypes { ClassText = 1, ClassNumber = 2, TextVariationPassword = 128 }
+    public enum InputTypes { ClassText = 1, TextVariationPassword = 128 }
 }
 
 namespace Android.Widget
@@ -23,7 +23,7 @@ namespace Android.Widget
 
     public enum ToastLength { Short = 0, Long = 1 }
 
-    public enum LayoutRules { Above = 2, Below = 3, AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11, AlignParentBottom = 12 }
+    public enum LayoutRules { Above = 2, AlignParentLeft = 9, AlignParentRight = 11, AlignParentBottom = 12 }
 
     public class TextView : View
     {
@@ -49,7 +49,6 @@ namespace Android.Widget
         {
             public bool Handled { get; set; }
             public ImeAction ActionId { get; internal set; }
-            public KeyEvent Event { get; }
         }
     }
 
@@ -120,13 +119,13 @@ namespace Android.Widget
 
         public new class LayoutParams : ViewGroup.LayoutParams
         {
-            readonly int[] rules = new int[22];
-
             public LayoutParams(int width, int height) : base(width, height)
             {
             }
 
-            public void AddRule(LayoutRules verb, int subject = -1) => rules[(int)verb] = subject;
+            public void AddRule(LayoutRules verb, int subject = -1)
+            {
+            }
         }
     }
 
