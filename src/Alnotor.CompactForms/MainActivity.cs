@@ -99,7 +99,8 @@ namespace Alnotor.CompactForms
         {
             base.OnResume();
             Common.ActiveContext = this;
-            CrashDetector.OnApplicationRunning(this);
+            if (Common.Context != null)
+                CrashDetector.OnApplicationRunning(this);
         }
 
         #region Permissions

@@ -25,7 +25,7 @@ namespace MobileSMARTS.Tests
             return root;
         }
 
-        static HostProcess Main(HostProcess root, params string[] args)
+        static HostProcess StartMain(HostProcess root, params string[] args)
         {
             var host = root.Start(Granted.Concat(args).ToArray());
             host.WaitFor("[Exit]");
@@ -44,7 +44,7 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void BootWithAutoRunStartsBaseFormOnce()
         {
-            using var host = Main(Folder(true));
+            using var host = StartMain(Folder(true));
             host.Send(Boot);
             host.WaitFor("[Exit]");
             host.Send(Boot);
@@ -55,7 +55,7 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void BootWithoutAutoRunStartsNothing()
         {
-            using var host = Main(Folder(false));
+            using var host = StartMain(Folder(false));
             host.Send(Boot);
             Settle(host);
             Assert.Equal(1, Count(host.Log, "SMARTS 3.3.0.0 started"));
@@ -64,7 +64,7 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void KioskDeviceIsLockedLandscapeWithoutBarsAndPingedUntilExit()
         {
-            using var host = Main(Folder(true), "--manufacturer", "newland", "--model", "nq1000");
+            using var host = StartMain(Folder(true), "--manufacturer", "newland", "--model", "nq1000");
             Assert.Contains("(orientation) Landscape", host.Output);
             Assert.DoesNotContain("Demo warehouse", host.Output);
             host.WaitForLog("MonitorService ping");
@@ -79,14 +79,14 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void KioskSettingLocksAnOrdinaryDevice()
         {
-            using var host = Main(Folder(false, "<appSettings><add key=\"kiosk\" value=\"true\"/></appSettings>"));
+            using var host = StartMain(Folder(false, "<appSettings><add key=\"kiosk\" value=\"true\"/></appSettings>"));
             host.WaitForLog("Kiosk lock mode on");
         }
 
         [Fact]
         public void LockTaskHelperResultStoresLockAcquired()
         {
-            using var host = Main(Folder(false), "--package", "com.alnotor.installhelper:alnotor.InstallHelper");
+            using var host = StartMain(Folder(false), "--package", "com.alnotor.installhelper:alnotor.InstallHelper");
             Assert.Contains("(broadcast) alnotor.InstallHelper component=com.alnotor.installhelper/", host.Output);
             foreach (var flag in new[] { false, true })
             {
@@ -112,7 +112,7 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void ReceiversFollowScreenUsbAndNetwork()
         {
-            using var host = Main(Folder(false), "--package", Media);
+            using var host = StartMain(Folder(false), "--package", Media);
             host.Send("broadcast android.intent.action.SCREEN_OFF");
             host.Send("broadcast android.intent.action.SCREEN_ON");
             host.Send("broadcast android.net.conn.CONNECTIVITY_CHANGE noConnectivity=true");
@@ -127,7 +127,7 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void UsbMediaScanRunsAtMostOnceIn30Seconds()
         {
-            using var host = Main(Folder(false), "--package", Media);
+            using var host = StartMain(Folder(false), "--package", Media);
             host.Send(Usb);
             host.WaitFor("ClientConfig.xml");
             int scans = Count(host.Output, "ClientConfig.xml");
@@ -139,7 +139,7 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void OnDestroyUnregistersTheReceivers()
         {
-            using var host = Main(Folder(false));
+            using var host = StartMain(Folder(false));
             host.Send("recreate");
             host.WaitFor("[Exit]");
             host.Send("broadcast android.intent.action.SCREEN_OFF");
@@ -150,7 +150,7 @@ namespace MobileSMARTS.Tests
         [Fact]
         public void DebugSettingLogsBuildAndPrinterModelsAreCopiedOnce()
         {
-            using var host = Main(Folder(false, "<android><add key=\"debug\" value=\"true\"/></android>"));
+            using var host = StartMain(Folder(false, "<android><add key=\"debug\" value=\"true\"/></android>"));
             string models = Path.Combine(host.MainPath, "PrinterModels.xml");
             host.WaitForLog("Model = ");
             Assert.True(SpinWait.SpinUntil(() => File.Exists(models), 5000));

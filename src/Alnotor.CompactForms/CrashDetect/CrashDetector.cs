@@ -24,7 +24,6 @@ namespace Alnotor.CompactForms.CrashDetect
             catch (Exception)
             {
             }
-            OnApplicationRunning(context);
             return crashed;
         }
 
