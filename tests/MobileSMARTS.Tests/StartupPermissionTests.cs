@@ -24,7 +24,7 @@ namespace MobileSMARTS.Tests
             using var host = Click(HostProcess.Run(), "OK", "Deny", "OPEN SETTINGS");
             host.WaitFor("(intent) android.settings.APPLICATION_DETAILS_SETTINGS package:com.alnotor.android.MobileSMARTS.v3");
             host.Dispose();
-            using var again = Click(host.Start(), "No", "OK", "Deny", "CANCEL", "OK", "Deny", "CANCEL");
+            using var again = Click(host.Start(), "OK", "Deny", "CANCEL", "OK", "Deny", "CANCEL");
             again.WaitFor("permission to write files. The program is being closed.");
             again.Send("click OK");
             Assert.True(again.WaitForExit());
