@@ -93,7 +93,9 @@ namespace MobileSMARTS.Tests
             run.Send("click Retry");
             run.WaitFor("Waiting for a response from the server. Please wait...");
             run.WaitFor("http://127.0.0.1:19403: answers");
-            Assert.DoesNotContain("Please wait...", run.Output.Substring(run.Output.LastIndexOf("answers")));
+            run.Send("screen");
+            run.WaitFor("answers");
+            Assert.DoesNotContain("Please wait...", run.Output.Substring(run.Output.LastIndexOf("== ")));
             run.WaitForLog("ActionBar: animation stopped");
         }
 
