@@ -130,7 +130,7 @@ namespace MobileSMARTS.Tests
                         var path = c.Request.Url.AbsolutePath;
                         c.Response.StatusCode = path == "/" || path == "/app.apk" ? 200 : 404;
                         c.Response.ContentLength64 = path == "/app.apk" ? 200000 : 0;
-                        Thread.Sleep(path == "/" && Interlocked.Increment(ref hits) > 1 ? 7000 : 0);
+                        Thread.Sleep(path == "/" && Interlocked.Increment(ref hits) > 1 ? 9000 : 0);
                         for (int i = 0; path == "/app.apk" && i < 2; i++, Thread.Sleep(1500))
                             c.Response.OutputStream.Write(new byte[100000]);
                         c.Response.Close();
