@@ -7,11 +7,8 @@ namespace Alnotor.CompactForms.ActionBar
     /// <summary>The side menu: its NavigationView and, in portrait, the drawer that holds it.</summary>
     public class NavigationMenuManager
     {
-        private readonly Activity _activity;
-
         public NavigationMenuManager(Activity activity, NavigationView navigationView, int menuId)
         {
-            _activity = activity;
             NavigationView = navigationView;
             MenuId = menuId;
         }
