@@ -1,5 +1,6 @@
 using System;
 using Android.Content;
+using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 
@@ -73,6 +74,7 @@ namespace Alnotor.CompactForms
         {
             var button = new Button(Context);
             button.Text = text;
+            SetFont(button);
             if (onClick != null)
                 button.Click += (s, e) => onClick();
             Content.AddView(button);
@@ -83,8 +85,19 @@ namespace Alnotor.CompactForms
         {
             var label = new TextView(Context);
             TextBlock.SetText(label, text);
+            SetFont(label);
             Content.AddView(label);
             return label;
+        }
+
+        /// <summary>Size and style of the current style's normal font.</summary>
+        protected static void SetFont(TextView view)
+        {
+            var font = FormStyle.CurrentStyle?.NormalFont;
+            if (font == null)
+                return;
+            view.SetTextSize(font.Unit, font.Size);
+            view.SetTypeface(Typeface.Create(font.Family, font.Style), font.Style);
         }
     }
 }

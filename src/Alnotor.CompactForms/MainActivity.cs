@@ -253,7 +253,10 @@ namespace Alnotor.CompactForms
                 if (e.Action == KeyEventActions.Down)
                 {
                     _keyBuffer.Clear();
-                    form.OnEscape();
+                    if (e.KeyCode == Keycode.Back)
+                        OnBackPressed();
+                    else
+                        form.OnEscape();
                 }
                 return true;
             }

@@ -1,7 +1,9 @@
 using System;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Android.App;
 using Android.Content;
+using Android.OS;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace Alnotor.CompactForms
@@ -19,9 +21,32 @@ namespace Alnotor.CompactForms
             Show(null, text, caption, MessageBoxButtons.OK, null, (Action<DialogResult>)null);
         }
 
+        /// <summary>Returns once OK is clicked; on the UI thread the looper runs on meanwhile.</summary>
         public static void ShowOK(string text, string caption)
         {
-            Show(null, text, caption, MessageBoxButtons.OK, null, (Action<DialogResult>)null);
+            bool modal = FormStack.IsUIThread;
+            using (var closed = new ManualResetEventSlim(false))
+            {
+                // on the activity in front (the Splash until the first form)
+                Show(Common.ActiveContext, text, caption, MessageBoxButtons.OK, null, r =>
+                {
+                    closed.Set();
+                    if (modal)
+                        new Handler(Looper.MainLooper).Post(() => throw new Java.Lang.RuntimeException("OK"));
+                });
+                if (!modal)
+                {
+                    closed.Wait();
+                    return;
+                }
+                try
+                {
+                    Looper.Loop();
+                }
+                catch (Java.Lang.RuntimeException)
+                {
+                }
+            }
         }
 
         public static void Show(Context owner, string text, string caption)

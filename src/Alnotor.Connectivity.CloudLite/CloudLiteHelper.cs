@@ -1,11 +1,12 @@
 using System;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Alnotor.Warehouse.Compact;
 
 namespace Alnotor.Connectivity.CloudLite
 {
     /// <summary>
-    /// The cloud server of the opened database: GET &lt;ConnectionUrl&gt;/InternetExchangeMode.
+    /// The cloud server of the opened database: GET &lt;ConnectionUrl&gt;/InternetExchangeMode (null when it does not answer).
     /// </summary>
     public class CloudLiteHelper
     {
@@ -31,13 +32,22 @@ namespace Alnotor.Connectivity.CloudLite
                 throw new InvalidOperationException(LR.Get("The cloud server address is not set"));
 
             var address = ConnectionUrl.TrimEnd('/') + "/InternetExchangeMode";
-            return DataStorage.Call("CheckConnection.InternetExchangeMode", () =>
+            try
             {
-                using (var client = new HttpClient { Timeout = TimeSpan.FromMilliseconds(Timeout) })
+                return DataStorage.Call("CheckConnection.InternetExchangeMode", () =>
                 {
-                    return client.GetStringAsync(address).GetAwaiter().GetResult().Trim();
-                }
-            });
+                    using (var client = new HttpClient { Timeout = TimeSpan.FromMilliseconds(Timeout) })
+                    {
+                        return client.GetStringAsync(address).GetAwaiter().GetResult().Trim();
+                    }
+                });
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+            {
+                // no answer: null, and the database is not opened
+                Log.Write("The cloud server does not answer: " + address, ex);
+                return null;
+            }
         }
     }
 }

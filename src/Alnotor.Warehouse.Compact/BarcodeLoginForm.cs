@@ -24,6 +24,7 @@ namespace Alnotor.Warehouse.Compact
             _prompt = AddLabel(LR.Get("Scan or enter the user ID"));
             _input = new EditText(Context);
             _input.SetSingleLine();
+            SetFont(_input);
             _input.EditorAction += (s, e) =>
             {
                 e.Handled = true;

@@ -21,7 +21,8 @@ namespace Alnotor.Warehouse.Compact
         public static void StartDiagnosticForm(bool isCloudExchangeMode, string msServerAddress, string safeDataServerUrl)
         {
             var addresses = new List<string>();
-            foreach (var address in new[] { msServerAddress, safeDataServerUrl })
+            var cloudUrl = isCloudExchangeMode ? Alnotor.Connectivity.CloudLite.CloudLiteHelper.Instance.ConnectionUrl : null;
+            foreach (var address in new[] { msServerAddress, safeDataServerUrl, cloudUrl })
             {
                 if (!string.IsNullOrEmpty(address))
                 {

@@ -259,6 +259,11 @@ namespace Alnotor.Warehouse.Compact
             {
                 info.CloudLiteInformation = cloudInfo;
             }
+            if (cloudInfo != null && cloudInfo.InternetExchangeMode == null)
+            {
+                callback?.Invoke(false);
+                return;
+            }
             Open(info, callback);
         }
 

@@ -35,6 +35,9 @@ namespace Alnotor.Warehouse.TaskRunning
                         IsAsync = (bool?)e.Attribute("IsAsync") ?? false,
                     };
                     break;
+                case "LoginAction":
+                    action = new LoginAction();
+                    break;
                 case "GroupAction":
                     action = new GroupAction { Actions = ActionCollection.FromXml(e) };
                     break;

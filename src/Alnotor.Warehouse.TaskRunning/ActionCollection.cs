@@ -11,7 +11,7 @@ namespace Alnotor.Warehouse.TaskRunning
             foreach (var e in parent.Elements())
             {
                 var name = e.Name.LocalName;
-                if (name == "Action" || name == "OperationAction" || name == "GroupAction")
+                if (name == "Action" || name == "OperationAction" || name == "GroupAction" || name == "LoginAction")
                 {
                     result.Add(Action.FromXml(e));
                 }

@@ -104,6 +104,15 @@ namespace MobileSMARTS.Tests
         }
 
         [Fact]
+        public void SilentCloudServerShowsDiagnosticThenTheList()
+        {
+            var dir = App(null, "C", Env(Bob));
+            File.WriteAllText(Path.Combine(dir.MainPath, "Documents", "C", "CloudLiteBaseInfo.json"), "{\"ConnectionUrl\":\"http://127.0.0.1:19313\"}");
+            using var host = Start(dir);
+            Do(host, "screen", "19313: does not answer", "click Close", "[App C]");
+        }
+
+        [Fact]
         public void UnreadableDatabaseShowsDiagnosticThenTheList()
         {
             using var host = Start(App(App(null, "A", Env(Bob)), "Bad", "broken", "<MSServerAddress>127.0.0.1:19311</MSServerAddress>"));
@@ -132,7 +141,9 @@ namespace MobileSMARTS.Tests
         public void UserWithoutWarehouseIsToldSoAndTheAppExits()
         {
             using var host = Start(App(null, "A", Env("<User Id='3' Name='Eve' Group='G'/>")));
-            host.WaitForLog("No warehouse is available");
+            host.WaitFor("No warehouse is available for this user.");
+            Assert.False(host.WaitForExit(2));
+            host.Send("click OK");
             Assert.True(host.WaitForExit());
         }
 
@@ -160,6 +171,15 @@ namespace MobileSMARTS.Tests
             host.WaitFor("step");
             Do(host, "click Next", "No user selected");
             host.WaitFor("step");
+        }
+
+        [Fact]
+        public void OnLoginStepLogsTheUserInAndBackOnItEndsTheApp()
+        {
+            using var host = Start(App(null, "A", Env(Ann + Bob, "<Operation Name='L'><LoginAction Name='login'/><Action Name='after' Interactive='true'/></Operation>", "OnLogin='L'")));
+            host.WaitFor("Scan or enter");
+            Do(host, "type 2", "after", "click Next", "User: Bob", "click Log out", "Scan or enter", "back", "");
+            Assert.True(host.WaitForExit());
         }
 
         [Fact]

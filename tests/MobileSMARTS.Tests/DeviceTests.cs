@@ -105,6 +105,15 @@ namespace MobileSMARTS.Tests
             }
         }
 
+        [Theory]
+        [InlineData("ro.jiebao.version=V1_SOFT", "com.alnotor.barcoding.DT92BarcodeService")]
+        [InlineData("ro.other=1", "alnotor.com.plugin.dt92_3680BarcodeService")]
+        public void JiebaoPluginFollowsItsSystemProperty(string property, string plugin)
+        {
+            using var host = Run(null, "--manufacturer", "jb", "--model", "ht380k", "--sysprop", property, "--package", "jb:" + plugin);
+            host.WaitFor("(service) bind " + plugin);
+        }
+
         [Fact]
         public void DeclinedPluginGoesOnWithThePlainDevice()
         {
@@ -152,6 +161,19 @@ namespace MobileSMARTS.Tests
             host.Send("back");
             host.WaitForLog("Camera scanner off");
             Assert.Contains("[Exit]", host.Output);
+        }
+
+        [Fact]
+        public void BackKeyTurnsTheCameraOffBeforeItLeavesTheForm()
+        {
+            using var host = Run(null);
+            host.WaitFor("[Inventory]");
+            ApplicationsTests.Do(host, "click Inventory", "Count the goods");
+            host.Send("click Scan");
+            host.WaitForLog("Camera scanner on");
+            host.Send("key BACK");
+            host.WaitForLog("Camera scanner off");
+            ApplicationsTests.Do(host, "screen", "Count the goods", "key BACK", "[Inventory]");
         }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using Android.App;
 using Android.Graphics.Drawables;
+using Android.OS;
 using AndroidX.AppCompat.App;
 using AndroidX.DrawerLayout.Widget;
 using Google.Android.Material.AppBar;
@@ -15,6 +17,10 @@ namespace Alnotor.CompactForms.ActionBar
         private string _title;
         private Drawable _logo;
         private bool _visible = true;
+        private readonly Handler _handler = new Handler(Looper.MainLooper);
+        private Drawable _animated;
+        private int _animatedAlpha;
+        private int _animation;
 
         public ActionBarManager(Activity activity)
         {
@@ -35,14 +41,38 @@ namespace Alnotor.CompactForms.ActionBar
 
         public string Title => _title;
 
+        /// <summary>The logo pulses on the UI thread until StopAnimate restores it.</summary>
         public void StartAnimate()
         {
             Log.Write("ActionBar: animation started", Log.LogType.FullDebug);
+            FormStack.InvokeIfNeeded(() =>
+            {
+                if (_animated != null || _logo == null)
+                    return;
+                _animated = _logo;
+                _animatedAlpha = _logo.Alpha;
+                Animate(++_animation, 0);
+            }, false);
+        }
+
+        private void Animate(int animation, int step)
+        {
+            if (animation != _animation)
+                return;
+            _animated.Alpha = _animatedAlpha * (4 + Math.Abs(step % 12 - 6)) / 10;
+            _handler.PostDelayed(() => Animate(animation, step + 1), 100);
         }
 
         public void StopAnimate()
         {
             Log.Write("ActionBar: animation stopped", Log.LogType.FullDebug);
+            FormStack.InvokeIfNeeded(() =>
+            {
+                _animation++;
+                if (_animated != null)
+                    _animated.Alpha = _animatedAlpha;
+                _animated = null;
+            }, false);
         }
 
         public void InitializeActionBarDrawerToggle(DrawerLayout drawer, MaterialToolbar toolbar, bool landscape)

@@ -43,6 +43,8 @@ namespace Java.Lang
         public static Throwable FromException(System.Exception e) => e as Throwable ?? new Throwable(e.Message, e);
     }
 
+    public class RuntimeException(string message) : Throwable(message);
+
     public class IllegalArgumentException(string message) : Throwable(message);
 
     public class Class(System.Type type) : Object

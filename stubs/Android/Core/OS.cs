@@ -78,10 +78,17 @@ namespace Android.OS
             SynchronizationContext.SetSynchronizationContext(new LooperContext());
         }
 
+        // as on Android, an exception thrown by the work ends Loop(); run on the main looper, it is a nested loop (a modal dialog)
         public static void Loop()
         {
-            while (!mine.quit)
-                mine.RunNext(1000);
+            var looper = mine;
+            while (!looper.quit)
+            {
+                looper.busy = false;
+                if (looper == MainLooper && !looper.HasDueWork)
+                    HostRunner.PrintScreen();
+                looper.RunNext(1000, true);
+            }
         }
 
         public void Quit() => Enqueue(() => quit = true);
@@ -96,7 +103,7 @@ namespace Android.OS
             }
         }
 
-        internal bool RunNext(int waitMillis)
+        internal bool RunNext(int waitMillis, bool propagate = false)
         {
             Action work;
             lock (queue)
@@ -117,12 +124,15 @@ namespace Android.OS
             {
                 work();
             }
-            catch (Exception e)
+            catch (Exception e) when (!propagate)
             {
                 Java.Lang.Thread.DispatchUncaught(Thread, e);
             }
-            lastRun = Now;
-            busy = false;
+            finally
+            {
+                lastRun = Now;
+                busy = false;
+            }
             return true;
         }
 
@@ -193,5 +203,14 @@ namespace Android.OS
         public static string DirectoryDownloads => "Download";
         public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(HostEnvironment.StorageDir);
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(System.IO.Path.Combine(HostEnvironment.StorageDir, type));
+    }
+}
+
+namespace android.os
+{
+    // the hidden Java class that apps reach through reflection (Class.ForName("android.os.SystemProperties"))
+    public static class SystemProperties
+    {
+        public static string get(Java.Lang.String key) => HostEnvironment.SystemProperties.GetValueOrDefault(key.ToString(), "");
     }
 }

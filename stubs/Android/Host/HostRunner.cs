@@ -91,7 +91,7 @@ namespace Android.Host
             (options.GetValueOrDefault(name) ?? throw new ArgumentException("unknown option " + name))();
         }
 
-        static void PrintScreen()
+        internal static void PrintScreen()
         {
             try
             {
@@ -113,7 +113,7 @@ namespace Android.Host
                 var waited = Stopwatch.StartNew();
                 while (!looper.IsIdle(300, 1500) && waited.ElapsedMilliseconds < 5000)
                     Thread.Sleep(20);
-                using var done = new ManualResetEventSlim();
+                var done = new ManualResetEventSlim();
                 looper.Enqueue(() =>
                 {
                     try
@@ -125,7 +125,10 @@ namespace Android.Host
                         done.Set();
                     }
                 });
-                done.Wait();
+                // a command that opened a modal dialog waits in a nested loop of the looper: go on with the next one
+                while (!done.Wait(100) && !looper.IsIdle(300, 1500))
+                {
+                }
             }
         }
 

@@ -20,6 +20,14 @@ namespace Android.Graphics
 
     public enum TypefaceStyle { Normal = 0, Bold = 1 }
 
+    public class Typeface : Java.Lang.Object
+    {
+        public string FamilyName { get; private init; }
+        public TypefaceStyle Style { get; private init; }
+
+        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface { FamilyName = familyName, Style = style };
+    }
+
     public class Bitmap : Java.Lang.Object
     {
         public enum Config { Argb8888 }
@@ -60,6 +68,7 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
     {
+        public int Alpha { get; set; } = 255;
     }
 
     public class BitmapDrawable : Drawable

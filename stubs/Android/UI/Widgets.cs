@@ -36,6 +36,12 @@ namespace Android.Widget
         public string Text { get => text; set => text = value ?? ""; }
         public string Hint { get; set; }
         public Android.Text.InputTypes InputType { get; set; }
+        public float TextSize { get; private set; } = 14;
+        public Typeface Typeface { get; private set; }
+
+        public void SetTextSize(Android.Util.ComplexUnitType unit, float size) => TextSize = size;
+
+        public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
 
         public event EventHandler<EditorActionEventArgs> EditorAction;
 
