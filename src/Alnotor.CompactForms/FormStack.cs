@@ -98,7 +98,7 @@ namespace Alnotor.CompactForms
             }
         }
 
-        public static void Show(Type formType)
+        public static Form Show(Type formType)
         {
             var form = (Form)Activator.CreateInstance(formType);
             lock (_forms)
@@ -111,6 +111,32 @@ namespace Alnotor.CompactForms
                 Display(form);
                 Opened?.Invoke(form, EventArgs.Empty);
             }, false);
+            return form;
+        }
+
+        /// <summary>Shows the form and blocks (off the UI thread) until it is closed.</summary>
+        public static Form ShowAndWait(Type formType)
+        {
+            Form form = null;
+            using (var closed = new ManualResetEventSlim())
+            {
+                EventHandler handler = (sender, e) =>
+                {
+                    if (sender == form)
+                        closed.Set();
+                };
+                Closed += handler;
+                try
+                {
+                    form = Show(formType);
+                    closed.Wait();
+                }
+                finally
+                {
+                    Closed -= handler;
+                }
+            }
+            return form;
         }
 
         internal static void Close(Form form)

@@ -149,35 +149,20 @@ namespace Alnotor.Warehouse.TaskRunning
         /// <summary>Shows ActionForm for the step and blocks until it is closed; a cancelled form stops the workflow.</summary>
         internal void ShowActionForm(Action action)
         {
-            var canceled = false;
-            using (var closed = new ManualResetEventSlim())
+            bool canceled;
+            try
             {
-                EventHandler handler = (sender, e) =>
+                CurrentAction = action;
+                Current = this;
+                var form = (ActionForm)FormStack.ShowAndWait(typeof(ActionForm));
+                canceled = form.Canceled;
+                _stoppedByBarcode = form.StoppedByBarcode;
+            }
+            finally
+            {
+                if (Current == this)
                 {
-                    var form = sender as ActionForm;
-                    if (form != null && form.Workflow == this)
-                    {
-                        canceled = form.Canceled;
-                        _stoppedByBarcode = form.StoppedByBarcode;
-                        closed.Set();
-                    }
-                };
-
-                FormStack.Closed += handler;
-                try
-                {
-                    CurrentAction = action;
-                    Current = this;
-                    FormStack.Show(typeof(ActionForm));
-                    closed.Wait();
-                }
-                finally
-                {
-                    FormStack.Closed -= handler;
-                    if (Current == this)
-                    {
-                        Current = null;
-                    }
+                    Current = null;
                 }
             }
 

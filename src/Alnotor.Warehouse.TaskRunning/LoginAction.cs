@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using Alnotor.CompactForms;
 using Alnotor.Warehouse.Compact;
 
@@ -15,24 +14,7 @@ namespace Alnotor.Warehouse.TaskRunning
         {
             FormStack.Session.Remove("currentUser");
             FormStack.Session["BackFinish"] = false;
-            using (var closed = new ManualResetEventSlim())
-            {
-                EventHandler handler = (sender, e) =>
-                {
-                    if (sender is StepLoginForm)
-                        closed.Set();
-                };
-                FormStack.Closed += handler;
-                try
-                {
-                    FormStack.Show(typeof(StepLoginForm));
-                    closed.Wait();
-                }
-                finally
-                {
-                    FormStack.Closed -= handler;
-                }
-            }
+            FormStack.ShowAndWait(typeof(StepLoginForm));
 
             if (FormStack.Session.GetBoolean("BackFinish", false))
             {
