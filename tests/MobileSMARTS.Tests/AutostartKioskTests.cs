@@ -46,7 +46,8 @@ namespace MobileSMARTS.Tests
         {
             using var host = StartMain(Folder(true));
             host.Send(Boot);
-            host.WaitFor("[Exit]");
+            // the second main form looks like the first, and the host prints no screen twice: read the log
+            Assert.True(SpinWait.SpinUntil(() => Count(host.Log, "FormStack: show MainForm") == 2, 30000), host.Log);
             host.Send(Boot);
             Settle(host);
             Assert.Equal(2, Count(host.Log, "SMARTS 3.3.0.0 started"));
