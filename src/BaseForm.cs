@@ -81,7 +81,7 @@ namespace Alnotor.Warehouse.Compact
                     {
                         plugin = "alnotor.com.plugin.AtolSmartProbarcodescanner";
                         fileName = "com.alnotor.android.MobileSMARTS.v3.AtolSmartPro.apk";
-                        LoadPlugin(plugin, fileName, Timeout.InfiniteTimeSpan);
+                        LoadPlugin(plugin, fileName, TimeSpan.FromSeconds(30));
                     }
                     else if (model == "simphone")
                     {
@@ -102,7 +102,7 @@ namespace Alnotor.Warehouse.Compact
                     {
                         plugin = "alnotor.com.plugin.newlandn7000rbarcodescanner";
                         fileName = "com.alnotor.android.MobileSMARTS.v3.NewlandN7000R.apk";
-                        LoadPlugin(plugin, fileName, Timeout.InfiniteTimeSpan);
+                        LoadPlugin(plugin, fileName, TimeSpan.FromSeconds(30));
                     }
                     break;
                 case "newland":
@@ -596,7 +596,7 @@ namespace Alnotor.Warehouse.Compact
 
         private void ApplyAdjustResizeSoftInput()
         {
-            Window.SetSoftInputMode(SoftInput.StateAlwaysHidden);
+            Window.SetSoftInputMode(SoftInput.AdjustResize);
         }
 
         private class LockReceiver : BroadcastReceiver

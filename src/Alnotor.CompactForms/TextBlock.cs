@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Android.Widget;
 
@@ -9,6 +10,8 @@ namespace Alnotor.CompactForms
     {
         public static event Action<string, string> OnUrlDirection;
 
+        private static readonly ConditionalWeakTable<TextView, EventHandler> _linkHandlers = new ConditionalWeakTable<TextView, EventHandler>();
+
         public static void OpenUrl(string url, string mimeType = null)
         {
             OnUrlDirection?.Invoke(url, mimeType);
@@ -18,11 +21,18 @@ namespace Alnotor.CompactForms
         public static void SetText(TextView view, string text)
         {
             view.Text = MessageBox.PlainText(text);
+            if (_linkHandlers.TryGetValue(view, out var oldHandler))
+            {
+                view.Click -= oldHandler;
+                _linkHandlers.Remove(view);
+            }
             var link = Regex.Match(text ?? "", "<a\\s[^>]*?href\\s*=\\s*\"([^\"]*)\"[^>]*>", RegexOptions.IgnoreCase);
             if (link.Success)
             {
                 var type = Regex.Match(link.Value, "type\\s*=\\s*\"([^\"]*)\"");
-                view.Click += (s, e) => OpenUrl(link.Groups[1].Value, type.Success ? type.Groups[1].Value : null);
+                EventHandler handler = (s, e) => OpenUrl(link.Groups[1].Value, type.Success ? type.Groups[1].Value : null);
+                view.Click += handler;
+                _linkHandlers.Add(view, handler);
             }
         }
 

@@ -50,7 +50,11 @@ namespace Alnotor.Warehouse.Compact.Plugins
         public static PluginBarcodeMobileComputer ConnectPluginMobileComputer(string intentName, Func<KeyEvent, IEnumerable<KeyEvent>> strategy)
         {
             var device = new PluginBarcodeMobileComputer(intentName, strategy);
-            device.BindPlugin(new Intent(intentName));
+            var intent = new Intent(intentName);
+            var services = Android.App.Application.Context.PackageManager.QueryIntentServices(intent, PackageInfoFlags.Services);
+            if (services != null && services.Count > 0)
+                intent.SetComponent(new ComponentName(services[0].ServiceInfo.PackageName, services[0].ServiceInfo.Name));
+            device.BindPlugin(intent);
             return device;
         }
 

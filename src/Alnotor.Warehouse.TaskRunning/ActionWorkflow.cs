@@ -70,7 +70,8 @@ namespace Alnotor.Warehouse.TaskRunning
                 {
                     if (state == ApplicationState.Finished)
                     {
-                        TryPersist(session.Document);
+                        error = TryPersist(session.Document);
+                        state = error == null ? state : ApplicationState.Error;
                     }
                     if (ActionSession.ActiveSession == session)
                     {
@@ -116,19 +117,26 @@ namespace Alnotor.Warehouse.TaskRunning
                 return null;
             }
 
-            ActionSession.ActiveSession = new ActionSession { Document = document };
-            return ActionSession.ActiveSession;
+            var session = new ActionSession { Document = document };
+            // an asynchronous operation started inside a running one keeps its document to itself
+            if (ActionSession.ActiveSession == null)
+            {
+                ActionSession.ActiveSession = session;
+            }
+            return session;
         }
 
-        private static void TryPersist(Document document)
+        private static string TryPersist(Document document)
         {
             try
             {
                 DocumentStorage.Persist(document);
+                return null;
             }
             catch (Exception ex)
             {
                 Log.Write("DocumentStorage.Persist", ex);
+                return ex.Message;
             }
         }
 

@@ -342,8 +342,9 @@ namespace Alnotor.Warehouse.Compact
 
 									CheckUpdate.Download(obj.FilePath, updateFilePath);
 								}
-								catch
+								catch (Exception ex)
 								{
+									CheckUpdate_DownloadComplete(null, new AsyncCompletedEventArgs(ex, false, null));
 								}
 								finally
 								{
@@ -435,7 +436,10 @@ namespace Alnotor.Warehouse.Compact
 
 					CheckUpdate.DownloadChunked(obj.FilePath, updateFilePath, cancelToken);
 				}
-				catch { }
+				catch (Exception ex)
+				{
+					CheckUpdate_DownloadComplete(null, new AsyncCompletedEventArgs(ex, false, null));
+				}
 			}
 			else if (result == DialogResult.No)
 			{

@@ -165,6 +165,17 @@ namespace MobileSMARTS.Tests
         }
 
         [Fact]
+        public void AsyncOperationKeepsItsOwnDocumentAndAFailedSaveIsReported()
+        {
+            var dir = App(null, "A", Env(Bob, "<Operation Name='P' DocumentType='Doc'><OperationAction Name='c' Operation='C' IsAsync='true'/>"
+                + "<Action Name='first' Interactive='true'/><Action Name='second' Interactive='true'/></Operation>" + Op("C", "c1", "Sub")));
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir.MainPath, "Documents", "A", "Docs")).FullName, "Doc"), "");
+            using var host = Start(dir);
+            Do(host, "screen", "[P]", "click P", "first", "click Next", "Document: Doc", "click Next", "[Close]");
+            Assert.Contains("ended: P (Error)", host.Log);
+        }
+
+        [Fact]
         public void OnLoginWithoutUserShowsNoUserSelectedAndLoginAgain()
         {
             using var host = Start(App(null, "A", Env(Ann + Bob, Op("L"), "OnLogin='L'")));

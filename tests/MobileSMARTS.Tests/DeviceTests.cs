@@ -61,7 +61,7 @@ namespace MobileSMARTS.Tests
         public void InstalledPluginIsStoppedThenBound()
         {
             using var host = Simphone(null, "--package", "nl:" + N2S);
-            host.WaitFor("(service) bind " + N2S);
+            host.WaitFor("(service) bind " + N2S + " component=nl/" + N2S);
             Assert.Contains("(service) stop (no action) component=nl/" + N2S, host.Output);
             host.WaitForLog("Device: PluginBarcodeMobileComputer");
         }
@@ -74,6 +74,9 @@ namespace MobileSMARTS.Tests
             host.WaitFor("Failed to run integration plugin", 60);
             host.Send("click Yes");
             host.WaitFor("VIEW https://help.example/support/70235/");
+            // alps n7000r loads its plugin while the device is detected
+            using var n7000r = Run(null, "--manufacturer", "alps", "--model", "N7000R", "--package", "nl:alnotor.com.plugin.newlandn7000rbarcodescanner", "--no-connect", "nl");
+            n7000r.WaitFor("Failed to run integration plugin", 60);
         }
 
         [Fact]

@@ -66,7 +66,8 @@ namespace MobileSMARTS.Tests
             host.Dispose();
             using var again = host.Start("--grant", Storage);
             again.WaitFor("Send the log files");
-            Click(again, "Yes").WaitFor("(intent) android.intent.action.SEND");
+            Click(again, "Yes").WaitFor("(intent) android.intent.action.SEND_MULTIPLE");
+            Assert.Contains("android.intent.extra.STREAM=content://com.alnotor.android.MobileSMARTS.v3.provider" + Path.Combine(host.MainPath, "Log", "log.txt"), again.Output);
             again.WaitFor("[Exit]");
             Assert.True(File.Exists(Path.Combine(host.MainPath, "logcat.log")));
         }

@@ -81,6 +81,10 @@ namespace MobileSMARTS.Tests
             host.WaitFor(Offer);
             host.Send("click Yes");
             host.WaitFor("Error downloading an application update file.");
+            using var noFile = Host("<update version='3.4.0.0'/>");
+            noFile.WaitFor(Offer);
+            noFile.Send("click Yes");
+            noFile.WaitFor("Error downloading an application update file.");
         }
 
         [Fact]

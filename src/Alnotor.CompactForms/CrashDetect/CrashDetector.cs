@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Alnotor.Warehouse;
 using Android.App;
 using Android.Content;
@@ -73,10 +75,16 @@ namespace Alnotor.CompactForms.CrashDetect
                 (activity as MainActivity)?.DumpLogcat();
                 string logDir = Path.Combine(PathConfiguration.MainPath, "Log");
                 string[] files = Directory.Exists(logDir) ? Directory.GetFiles(logDir) : new string[0];
-                var intent = new Intent("android.intent.action.SEND");
+                string logcat = Path.Combine(PathConfiguration.MainPath, "logcat.log");
+                var intent = new Intent("android.intent.action.SEND_MULTIPLE");
                 intent.Type = "text/plain";
                 intent.PutExtra("android.intent.extra.SUBJECT", "Crash logs");
-                intent.PutExtra("android.intent.extra.TEXT", string.Join("\n", files) + "\n" + Path.Combine(PathConfiguration.MainPath, "logcat.log"));
+                intent.PutExtra("android.intent.extra.TEXT", string.Join("\n", files) + "\n" + logcat);
+                var streams = new List<IParcelable>();
+                foreach (string file in files.Append(logcat))
+                    streams.Add(AndroidX.Core.Content.FileProvider.GetUriForFile(activity, "com.alnotor.android.MobileSMARTS.v3.provider", new Java.IO.File(file)));
+                intent.PutParcelableArrayListExtra("android.intent.extra.STREAM", streams);
+                intent.AddFlags(ActivityFlags.GrantReadUriPermission);
                 activity.StartActivity(intent);
             }
             catch (Exception e)

@@ -135,6 +135,8 @@ namespace Alnotor.Warehouse.Compact
             catch (Exception ex)
             {
                 Log.Write("CallSelectApp error", ex);
+                ConnectionDiagnosticForm.StartDiagnosticForm(info.IsCloudExchangeMode, info.MSServerAddress, info.SafeDataServerUrl);
+                callback?.Invoke(false);
             }
             finally
             {

@@ -121,6 +121,7 @@ namespace Android.Content
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras == null ? defaultValue : Extras.GetBoolean(name, defaultValue);
         public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, bool value) => Put(name, value);
+        public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value) => Put(name, value);
         public Intent AddCategory(string category) => With(() => Categories.Add(category));
         public Intent AddFlags(ActivityFlags flags) => With(() => Flags |= flags);
         public Intent SetComponent(ComponentName component) => With(() => Component = component);
@@ -139,7 +140,7 @@ namespace Android.Content
         {
             var parts = new List<string> { Action ?? "(no action)", Data?.ToString(), Type == null ? null : "type=" + Type,
                 Component != null ? "component=" + Component.FlattenToString() : Package == null ? null : "package=" + Package, Flags == 0 ? null : "flags=" + Flags };
-            parts.AddRange(Extras?.Values.Select(p => p.Key + "=" + p.Value) ?? Enumerable.Empty<string>());
+            parts.AddRange(Extras?.Values.Select(p => p.Key + "=" + (p.Value is IEnumerable<IParcelable> l ? string.Join(",", l) : p.Value)) ?? Enumerable.Empty<string>());
             return string.Join(" ", parts.Where(s => s != null));
         }
     }

@@ -40,7 +40,7 @@ namespace Android.Provider
 
 namespace Android.Net
 {
-    public class Uri(string text) : Java.Lang.Object
+    public class Uri(string text) : Java.Lang.Object, Android.OS.IParcelable
     {
         public static Uri Parse(string uriString) => new Uri(uriString);
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);

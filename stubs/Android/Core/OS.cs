@@ -8,6 +8,10 @@ using Android.Host;
 
 namespace Android.OS
 {
+    public interface IParcelable
+    {
+    }
+
     public class Bundle : Java.Lang.Object
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();

@@ -252,6 +252,8 @@ namespace Android.Host
 
         internal static bool BindService(Intent intent, IServiceConnection conn)
         {
+            if (intent.Component == null && intent.Package == null && (int)Android.OS.Build.VERSION.SdkInt >= 21)
+                throw new Java.Lang.IllegalArgumentException("Service Intent must be explicit: " + intent);
             var copy = new Intent(intent);
             var (type, name) = Resolve(copy, "bind");
             if (name == null)

@@ -38,7 +38,7 @@ namespace Android.Views
     public enum GravityFlags { Start = 8388611 }
 
     [Flags]
-    public enum SoftInput { StateAlwaysHidden = 3, AdjustPan = 32 }
+    public enum SoftInput { StateAlwaysHidden = 3, AdjustResize = 16, AdjustPan = 32 }
 
     public enum WindowManagerFlags { Fullscreen = 1024 }
 

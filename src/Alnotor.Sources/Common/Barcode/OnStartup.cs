@@ -35,6 +35,8 @@ namespace Alnotor.Warehouse.Compact
                     startIntent.AddFlags(ActivityFlags.NewTask);
                     context.StartActivity(startIntent);
                 }
+                else if (autoRunSet == null)
+                    bootedUp = false;
             }
 		}
 
@@ -56,7 +58,7 @@ namespace Alnotor.Warehouse.Compact
                     {
                     }
                 }
-                return autoRunSet.Value;
+                return autoRunSet == true;
             }
 		}
 	}

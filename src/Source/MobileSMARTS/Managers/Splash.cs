@@ -248,7 +248,7 @@ namespace Alnotor.Warehouse.Compact
                 {
                     void res(object o)
                     {
-                        System.Threading.Tasks.Task.Delay(2000);
+                        System.Threading.Tasks.Task.Delay(2000).Wait();
                         try
                         {
                             Splash.Close(false);
@@ -256,6 +256,7 @@ namespace Alnotor.Warehouse.Compact
                         catch { }
                     }
 
+                    _wrf = sp;
                     ThreadPool.QueueUserWorkItem((o) => res(o));
 
                     return;

@@ -728,6 +728,8 @@ namespace Alnotor.Warehouse.Compact
             catch (System.Exception e)
             {
                 Log.Write("CallSelectApp error", e, Log.LogType.Error);
+                ConnectionDiagnosticForm.StartDiagnosticForm(true, appInstanceInfo?.MSServerAddress, null);
+                callback?.Invoke(false);
             }
             finally
             {

@@ -422,8 +422,9 @@ namespace Alnotor.Warehouse.Compact
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Write("TryAddAndSelect", ex);
             }
             return res;
         }
@@ -706,7 +707,7 @@ namespace Alnotor.Warehouse.Compact
 
                 if (FormOptions.Kiosk || FormOptions.KioskModeLockNeeded)
                 {
-                    CommonDevice.Current.EnterLockMode();
+                    CommonDevice.Current?.EnterLockMode();
                 }
             }
         }
