@@ -50,16 +50,24 @@ namespace Alnotor.Warehouse.Compact.Plugins
         public static PluginBarcodeMobileComputer ConnectPluginMobileComputer(string intentName, Func<KeyEvent, IEnumerable<KeyEvent>> strategy)
         {
             var device = new PluginBarcodeMobileComputer(intentName, strategy);
-            var intent = new Intent(intentName);
-            var services = Android.App.Application.Context.PackageManager.QueryIntentServices(intent, PackageInfoFlags.Services);
-            if (services != null && services.Count > 0)
-                intent.SetComponent(new ComponentName(services[0].ServiceInfo.PackageName, services[0].ServiceInfo.Name));
-            device.BindPlugin(intent);
+            device.BindPlugin(ExplicitIntent(intentName) ?? new Intent(intentName));
             return device;
         }
 
         // The SDK plugin answering the action, or null when none is installed.
         public static MobileComputer ConnectPluginMobileComputerByIntent(string intentAction, Func<KeyEvent, IEnumerable<KeyEvent>> strategy)
+        {
+            var intent = ExplicitIntent(intentAction);
+            if (intent == null)
+                return null;
+
+            var device = new PluginBarcodeMobileComputer(intentAction, strategy);
+            device.BindPlugin(intent);
+            return device;
+        }
+
+        // The action's intent naming the first installed service that answers it (Android 5+ binds only such), or null.
+        private static Intent ExplicitIntent(string intentAction)
         {
             var services = Android.App.Application.Context.PackageManager.QueryIntentServices(new Intent(intentAction), PackageInfoFlags.Services);
             if (services == null || services.Count == 0)
@@ -68,10 +76,7 @@ namespace Alnotor.Warehouse.Compact.Plugins
             var service = services[0].ServiceInfo;
             var intent = new Intent(intentAction);
             intent.SetComponent(new ComponentName(service.PackageName, service.Name));
-
-            var device = new PluginBarcodeMobileComputer(intentAction, strategy);
-            device.BindPlugin(intent);
-            return device;
+            return intent;
         }
 
         public bool WaitForConnection(TimeSpan timeout)
