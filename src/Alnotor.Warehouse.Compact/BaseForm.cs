@@ -250,11 +250,11 @@ namespace Alnotor.Warehouse.Compact
                     }
                     if (needDefault)
                     {
-                        string sonfServFian = MainApp.Configuration["style"]["ShowQuickActionsMenu"];
-                        if (!string.IsNullOrEmpty(sonfServFian))
+                        string configValue = MainApp.Configuration["style"]["ShowQuickActionsMenu"];
+                        if (!string.IsNullOrEmpty(configValue))
                         {
                             bool val;
-                            if (bool.TryParse(sonfServFian, out val))
+                            if (bool.TryParse(configValue, out val))
                                 result = val;
                         }
                     }
@@ -272,11 +272,11 @@ namespace Alnotor.Warehouse.Compact
                 if (MainApp.Configuration["style"].GetBoolean("ForceHideActionBar", false))
                     return true;
 
-                string sonfServFian = MainApp.Configuration["style"]["ShowActionBar"];
-                if (string.IsNullOrEmpty(sonfServFian))
+                string configValue = MainApp.Configuration["style"]["ShowActionBar"];
+                if (string.IsNullOrEmpty(configValue))
                     return null;
                 else
-                    return !string.Equals(sonfServFian, "true", StringComparison.OrdinalIgnoreCase);
+                    return !string.Equals(configValue, "true", StringComparison.OrdinalIgnoreCase);
             }
         }
 
@@ -322,11 +322,11 @@ namespace Alnotor.Warehouse.Compact
         {
             get
             {
-                string sonfServFian = MainApp.Configuration["style"]["HideBottomBar"];
-                if (string.IsNullOrEmpty(sonfServFian))
+                string configValue = MainApp.Configuration["style"]["HideBottomBar"];
+                if (string.IsNullOrEmpty(configValue))
                     return null;
                 else
-                    return string.Equals(sonfServFian, "true", StringComparison.OrdinalIgnoreCase);
+                    return string.Equals(configValue, "true", StringComparison.OrdinalIgnoreCase);
             }
         }
 
