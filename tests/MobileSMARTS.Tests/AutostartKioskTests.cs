@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MobileSMARTS.Tests
 {
-    // Issue 7: boot autostart, kiosk, crash restart, receivers, diagnostics.
+    // Boot autostart, kiosk, crash restart, receivers, diagnostics.
     public class AutostartKioskTests
     {
         static readonly string[] Granted = { "--grant", "android.permission.WRITE_EXTERNAL_STORAGE,android.permission.CAMERA" };

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MobileSMARTS.Tests
 {
-    // Issue 3: what BaseForm's start does before the Splash.
+    // What BaseForm's start does before the Splash.
     public class StartupPermissionTests
     {
         const string Storage = "android.permission.WRITE_EXTERNAL_STORAGE";
