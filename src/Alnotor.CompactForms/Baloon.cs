@@ -11,7 +11,7 @@ namespace Alnotor.CompactForms
             Log.Write("Baloon: " + text, Log.LogType.Info);
             FormStack.InvokeIfNeeded(() =>
             {
-                Context context = (Context)FormStack.OwnerForm ?? Common.ActiveContext;
+                Context context = FormStack.OwnerForm ?? Common.ActiveContext;
                 if (context != null)
                     Toast.MakeText(context, text, durationMs > 2000 ? ToastLength.Long : ToastLength.Short).Show();
             }, false);

@@ -75,7 +75,7 @@ namespace Alnotor.CompactForms
             Log.Write("MessageBox: " + caption + ": " + text, Log.LogType.Info);
             FormStack.InvokeIfNeeded(() =>
             {
-                Context context = owner ?? (Context)FormStack.OwnerForm ?? Common.ActiveContext;
+                Context context = owner ?? FormStack.OwnerForm ?? Common.ActiveContext;
                 var builder = new AlertDialog.Builder(context);
                 if (!string.IsNullOrEmpty(caption))
                     builder.SetTitle(caption);

@@ -1,4 +1,3 @@
-using Android.Content;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace Alnotor.CompactForms
@@ -11,7 +10,7 @@ namespace Alnotor.CompactForms
         public static MyCustomProgressDialog ShowDialog(string message, int style)
         {
             var result = new MyCustomProgressDialog();
-            var builder = new AlertDialog.Builder((Context)FormStack.OwnerForm ?? Common.ActiveContext);
+            var builder = new AlertDialog.Builder(FormStack.OwnerForm ?? Common.ActiveContext);
             builder.SetMessage(message);
             builder.SetCancelable(false);
             result._dialog = builder.Create();

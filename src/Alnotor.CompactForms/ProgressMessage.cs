@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Android.Content;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace Alnotor.CompactForms
@@ -74,7 +73,7 @@ namespace Alnotor.CompactForms
             {
                 if (_hidden)
                     return;
-                var builder = new AlertDialog.Builder((Context)FormStack.OwnerForm ?? Common.ActiveContext);
+                var builder = new AlertDialog.Builder(FormStack.OwnerForm ?? Common.ActiveContext);
                 if (!string.IsNullOrEmpty(_title))
                     builder.SetTitle(_title);
                 builder.SetMessage(MessageText());
