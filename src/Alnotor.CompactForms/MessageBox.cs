@@ -13,12 +13,12 @@ namespace Alnotor.CompactForms
     {
         public static void Show(string text)
         {
-            Show(null, text, null, MessageBoxButtons.OK, null, (Action<DialogResult>)null);
+            Show(null, text, null, MessageBoxButtons.OK, null, null);
         }
 
         public static void Show(string text, string caption)
         {
-            Show(null, text, caption, MessageBoxButtons.OK, null, (Action<DialogResult>)null);
+            Show(null, text, caption, MessageBoxButtons.OK, null, null);
         }
 
         /// <summary>Returns once OK is clicked; on the UI thread the looper runs on meanwhile.</summary>
@@ -51,7 +51,7 @@ namespace Alnotor.CompactForms
 
         public static void Show(Context owner, string text, string caption)
         {
-            Show(owner, text, caption, MessageBoxButtons.OK, null, (Action<DialogResult>)null);
+            Show(owner, text, caption, MessageBoxButtons.OK, null, null);
         }
 
         public static void Show(Activity owner, string text, string caption, MessageBoxButtons buttons, Action<bool> onResult)
