@@ -29,8 +29,7 @@ namespace Alnotor.Warehouse.Compact.Infrastructure.AppSelection
                         continue;
                     }
 
-                    var selected = app;
-                    AddButton(app.ToString(), () => Select(selected));
+                    AddButton(app.ToString(), () => Select(app));
                     count++;
                 }
             }

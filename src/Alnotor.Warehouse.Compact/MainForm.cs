@@ -20,8 +20,7 @@ namespace Alnotor.Warehouse.Compact
             {
                 foreach (var operation in group.GetOperations())
                 {
-                    var op = operation;
-                    AddButton(op.Name, () => RunOperation(op));
+                    AddButton(operation.Name, () => RunOperation(operation));
                 }
             }
 
