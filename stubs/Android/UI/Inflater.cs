@@ -70,7 +70,7 @@ namespace Android.Content.Res
             return view;
         }
 
-        static int Size(string v) => v == "match_parent" || v == "fill_parent" ? -1
-            : float.TryParse(Regex.Replace(v ?? "", "[a-z]+$", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? (int)(v.EndsWith("px") ? f : f * Resources.System.DisplayMetrics.Density) : -2;
+        static int Size(string v) => v == "match_parent" || v == "fill_parent" ? ViewGroup.LayoutParams.MatchParent
+            : float.TryParse(Regex.Replace(v ?? "", "[a-z]+$", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? (int)(v.EndsWith("px") ? f : f * Resources.System.DisplayMetrics.Density) : ViewGroup.LayoutParams.WrapContent;
     }
 }
