@@ -110,7 +110,7 @@ namespace AndroidX.Core.Content
     public static class ContextCompat
     {
         public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
-        public static Android.Content.Res.ColorStateList GetColorStateList(Context context, int id) => Android.Content.Res.ColorStateList.ValueOf(new Android.Graphics.Color(0, 0, 0));
+        public static Android.Content.Res.ColorStateList GetColorStateList(Context context, int id) => Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.Black);
     }
 
     public static class FileProvider
