@@ -108,7 +108,7 @@ namespace Alnotor.CompactForms
         public bool CheckHavePermission(string permission)
         {
             // WRITE_EXTERNAL_STORAGE can no longer be granted on Android 13+: files are reachable without it
-            if (permission == Android.Manifest.Permission.WriteExternalStorage && (int)Build.VERSION.SdkInt >= 33)
+            if (permission == Android.Manifest.Permission.WriteExternalStorage && Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
                 return true;
             return ContextCompat.CheckSelfPermission(this, permission) == Permission.Granted;
         }

@@ -10,8 +10,6 @@ namespace Alnotor
     /// </summary>
     public static class LaunchDirectoryHelper
     {
-        public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
-
         public static void NotifyDirChanged(string path)
         {
             var context = Common.Context;
@@ -35,7 +33,7 @@ namespace Alnotor
         public static void NotifyFileChanged(Context context, string file)
         {
             var uri = global::Android.Net.Uri.FromFile(new global::Java.IO.File(file));
-            context.SendBroadcast(new Intent(ActionMediaScannerScanFile, uri));
+            context.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, uri));
         }
     }
 }

@@ -7,13 +7,11 @@ namespace MobileSMARTS
     /// </summary>
     public class ConnectivityChangeBroadcastReceiver : BroadcastReceiver
     {
-        public const string ExtraNoConnectivity = "noConnectivity";
-
         public static bool IsConnected { get; private set; } = true;
 
         public override void OnReceive(Context context, Intent intent)
         {
-            IsConnected = intent == null || !intent.GetBooleanExtra(ExtraNoConnectivity, false);
+            IsConnected = intent == null || !intent.GetBooleanExtra(Android.Net.ConnectivityManager.ExtraNoConnectivity, false);
             Alnotor.Log.Write("network connected " + IsConnected, Alnotor.Log.LogType.info);
         }
     }

@@ -76,14 +76,14 @@ namespace Alnotor.CompactForms.CrashDetect
                 string logDir = Path.Combine(PathConfiguration.MainPath, "Log");
                 string[] files = Directory.Exists(logDir) ? Directory.GetFiles(logDir) : new string[0];
                 string logcat = Path.Combine(PathConfiguration.MainPath, "logcat.log");
-                var intent = new Intent("android.intent.action.SEND_MULTIPLE");
+                var intent = new Intent(Intent.ActionSendMultiple);
                 intent.Type = "text/plain";
-                intent.PutExtra("android.intent.extra.SUBJECT", "Crash logs");
-                intent.PutExtra("android.intent.extra.TEXT", string.Join("\n", files) + "\n" + logcat);
+                intent.PutExtra(Intent.ExtraSubject, "Crash logs");
+                intent.PutExtra(Intent.ExtraText, string.Join("\n", files) + "\n" + logcat);
                 var streams = new List<IParcelable>();
                 foreach (string file in files.Append(logcat))
                     streams.Add(AndroidX.Core.Content.FileProvider.GetUriForFile(activity, "com.alnotor.android.MobileSMARTS.v3.provider", new Java.IO.File(file)));
-                intent.PutParcelableArrayListExtra("android.intent.extra.STREAM", streams);
+                intent.PutParcelableArrayListExtra(Intent.ExtraStream, streams);
                 intent.AddFlags(ActivityFlags.GrantReadUriPermission);
                 activity.StartActivity(intent);
             }

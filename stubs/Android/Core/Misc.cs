@@ -51,6 +51,7 @@ namespace Android.Net
     public static class ConnectivityManager
     {
         public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
+        public const string ExtraNoConnectivity = "noConnectivity";
     }
 }
 

@@ -41,7 +41,7 @@ namespace Android.OS
     {
     }
 
-    public enum BuildVersionCodes { JellyBean = 16, LollipopMr1 = 22, R = 30 }
+    public enum BuildVersionCodes { JellyBean = 16, LollipopMr1 = 22, R = 30, Tiramisu = 33 }
 
     public static class Build
     {
